@@ -1,0 +1,6 @@
+namespace ESSaverProcess
+{
+    internal class MemoryMonitor
+    {
+    }
+}

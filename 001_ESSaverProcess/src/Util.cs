@@ -1,0 +1,31 @@
+using Microsoft.Win32;
+
+namespace ESSaverProcess
+{
+    public class Util
+    {
+        private const string RUN_LOCATION = @"Software\Microsoft\Windows\CurrentVersion\Run";
+
+        public static void SetAutoStart(string keyName,string assemblyLocation)
+        {
+            RegistryKey regKey = Registry.LocalMachine.CreateSubKey(RUN_LOCATION);
+            if(regKey != null) regKey.SetValue(keyName,assemblyLocation);
+        }
+
+        public static bool IsAutoStartEnabled(string keyName,string assemblyLocation)
+        {
+            RegistryKey regKey = Registry.LocalMachine.CreateSubKey(RUN_LOCATION);
+            if(regKey == null) return false;
+            string val = (string) regKey.GetValue(keyName);
+            if(val == null) return false;
+            return val == assemblyLocation;
+        }
+
+        public static void UnSetAutoStart(string keyName)
+        {
+            RegistryKey regKey = Registry.LocalMachine.CreateSubKey(RUN_LOCATION);
+            regKey.DeleteValue(keyName);
+        }
+
+    }
+}
