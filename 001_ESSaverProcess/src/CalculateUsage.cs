@@ -44,6 +44,7 @@ namespace ESSaverProcess
         public double KWHProcess;
         public double KWHProcessSaved;
         public string ESSaverSerialNumber;
+        public string ESSaverDate;
     }
 
     /// <summary>

@@ -1,6 +1,6 @@
 namespace ESSaverProcess
 {
-    internal class MemoryMonitor
+    internal partial class MemoryMonitor
     {
     }
 }

@@ -75,6 +75,22 @@ namespace ESSaverProcess
             }
         }
 
+        /// <summary>
+        /// Reads a setting when running as a service; the service shares the same ESSaver settings.
+        /// </summary>
+        public static string GetStringRegistryValueService(string key, string subkey, string defaultValue)
+        {
+            return GetStringRegistryValue(key, subkey, defaultValue);
+        }
+
+        /// <summary>
+        /// Writes a setting when running as a service; the service shares the same ESSaver settings.
+        /// </summary>
+        public static void SetStringRegistryValueService(string key, string subkey, string stringValue)
+        {
+            SetStringRegistryValue(key, subkey, stringValue);
+        }
+
         #region --- CheckRegisteredPC ---
 
         /// <summary>

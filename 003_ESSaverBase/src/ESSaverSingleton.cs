@@ -55,7 +55,7 @@ namespace ESSaverBase
 
         public const string Desktop = "Desktop";
 
-        public enum WindowsL { LockSystem = 1, LockAndHibernateSystem = 2, LockAndSwitchOffMonitor = 3, LockAndSwitchOffMonitorAndHD = 4 }
+        public enum WindowsL { LockSystem = 1, LockAndHibernateSystem = 2, LockAndSwitchOffMonitor = 3, LockAndSwitchOffMonitorAndHD = 4, AlwaysDisableMonitor = 5, TurnOnMonitorWhenLockScreen = 6 }
 
         public const string REGVALUE_KWH = "KWHTOTAL";
         public const string REGVALUE_CARBON = "CARBONTOTAL";
@@ -276,6 +276,7 @@ namespace ESSaverBase
                 AuthorizationLevel = IniReadValue("CONFIGURATION", "AuthorizationLevel", "USER", false).Trim();
                 Organisation = IniReadValue("CONFIGURATION", "Organisation", "StandAlone", false).Trim();
                 ESSaverSerialNumber = IniReadValue("CONFIGURATION", "ESSaverSerialNumber", string.Empty, false).Trim();
+                Key = IniReadValue("CONFIGURATION", "Key", string.Empty, false).Trim();
 
                 PowerDownDisplayTime = Convert.ToInt32(IniReadValue("SCHEME", "PowerDownDisplayTime", "2000", true).Trim());
                 DimDisplayTime = Convert.ToInt32(IniReadValue("SCHEME", "DimDisplayTime", "2000", true).Trim());
@@ -522,11 +523,11 @@ namespace ESSaverBase
         {
             if (Environment.UserInteractive)
             {
-                RegistryAccess.SetStringRegistryValue(Section, Key, Value);
+                RegistryReader.SetStringRegistryValue(Section, Key, Value);
             }
             else
             {
-                RegistryAccess.SetStringRegistryValueService(Section, Key, Value);
+                RegistryReader.SetStringRegistryValueService(Section, Key, Value);
             }
 
         }
@@ -537,22 +538,22 @@ namespace ESSaverBase
             {
                 if (Value)
                 {
-                    RegistryAccess.SetStringRegistryValue(Section, Key, "1");
+                    RegistryReader.SetStringRegistryValue(Section, Key, "1");
                 }
                 else
                 {
-                    RegistryAccess.SetStringRegistryValue(Section, Key, "0");
+                    RegistryReader.SetStringRegistryValue(Section, Key, "0");
                 }
             }
             else
             {
                 if (Value)
                 {
-                    RegistryAccess.SetStringRegistryValueService(Section, Key, "1");
+                    RegistryReader.SetStringRegistryValueService(Section, Key, "1");
                 }
                 else
                 {
-                    RegistryAccess.SetStringRegistryValueService(Section, Key, "0");
+                    RegistryReader.SetStringRegistryValueService(Section, Key, "0");
                 }
             }
         }
@@ -562,7 +563,7 @@ namespace ESSaverBase
             string RetVal;
             if (Environment.UserInteractive)
             {
-                RetVal = RegistryAccess.GetStringRegistryValue(Section, Key, Default);
+                RetVal = RegistryReader.GetStringRegistryValue(Section, Key, Default);
                 if (RetVal == string.Empty)
                 {
                     if (isNumeric)
@@ -573,7 +574,7 @@ namespace ESSaverBase
             }
             else
             {
-                RetVal = RegistryAccess.GetStringRegistryValueService(Section, Key, Default);
+                RetVal = RegistryReader.GetStringRegistryValueService(Section, Key, Default);
                 if (RetVal == string.Empty)
                 {
                     if (isNumeric)
@@ -598,7 +599,7 @@ namespace ESSaverBase
                 {
                     sDefault = "0";
                 }
-                RetVal = RegistryAccess.GetStringRegistryValue(Section, Key, sDefault);
+                RetVal = RegistryReader.GetStringRegistryValue(Section, Key, sDefault);
             }
             else
             {
@@ -610,7 +611,7 @@ namespace ESSaverBase
                 {
                     sDefault = "0";
                 }
-                RetVal = RegistryAccess.GetStringRegistryValueService(Section, Key, sDefault);
+                RetVal = RegistryReader.GetStringRegistryValueService(Section, Key, sDefault);
             }
             if (RetVal == "0")
             {

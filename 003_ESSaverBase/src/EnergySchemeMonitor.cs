@@ -7,6 +7,7 @@ using ESSaverInfo;
 using System.Timers;
 using System.Resources;
 using System.Globalization;
+using ESSaverProcess;
 
 
 namespace ESSaverBase
@@ -21,7 +22,7 @@ namespace ESSaverBase
         public double TotalkWhSaved;
         public double TotalkWhUsage;
 
-        readonly string strCulture = RegistryAccess.GetStringRegistryValue("CONFIGURATION", "Language", "en-US");
+        readonly string strCulture = RegistryReader.GetStringRegistryValue("CONFIGURATION", "Language", "en-US");
         
 
        

@@ -1,5 +1,6 @@
 using System.Text;
 using System.Runtime.InteropServices;
+using ESSaverProcess;
 
 namespace ESSaverBase {
     //IniFile voor Tekstdocument
@@ -46,7 +47,7 @@ namespace ESSaverBase {
         public void IniWriteValue(string Section, string Key, string Value) {
             // Values are written to the registry through RegistryAccess, with Section and Key
             // passed through unchanged.
-            RegistryAccess.SetStringRegistryValue (Section, Key, Value);
+            RegistryReader.SetStringRegistryValue (Section, Key, Value);
         }
 
 
@@ -54,9 +55,9 @@ namespace ESSaverBase {
             // Booleans are stored as the strings "1" and "0", which the bool overload of
             // IniReadValue reads back.
             if (Value) {
-                RegistryAccess.SetStringRegistryValue (Section, Key, "1");
+                RegistryReader.SetStringRegistryValue (Section, Key, "1");
             } else {
-                RegistryAccess.SetStringRegistryValue (Section, Key, "0");
+                RegistryReader.SetStringRegistryValue (Section, Key, "0");
             }
         }
 
@@ -72,13 +73,13 @@ namespace ESSaverBase {
         /// <returns></returns>
         /// 
         public string IniReadValue(string Section, string Key, string Default) {
-            return RegistryAccess.GetStringRegistryValue (Section, Key, Default);
+            return RegistryReader.GetStringRegistryValue (Section, Key, Default);
         }
 
         public bool IniReadValue(string Section, string Key, bool Default) {
             // Only the exact string "1" reads as true. A missing value is read as "0", which gives
             // false.
-            return (RegistryAccess.GetStringRegistryValue (Section, Key, "0") == "1");
+            return (RegistryReader.GetStringRegistryValue (Section, Key, "0") == "1");
         }
     }
 }

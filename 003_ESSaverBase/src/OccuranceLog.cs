@@ -6,6 +6,7 @@ using System.IO;
 using System.Threading;
 using ErrorLogger;
 using ESSaverInfo;
+using ESSaverProcess;
 
 namespace ESSaverBase
 {
@@ -14,7 +15,7 @@ namespace ESSaverBase
     /// </summary>
     public sealed class OccuranceLog
     {
-        private readonly string strCulture = RegistryAccess.GetStringRegistryValue("CONFIGURATION", "Language", "en-US");
+        private readonly string strCulture = RegistryReader.GetStringRegistryValue("CONFIGURATION", "Language", "en-US");
 
         // static
         private static OccuranceLog _instance;

@@ -23,7 +23,7 @@ namespace ESSaverBase
 
         #region Properties
         public double CurrentWattUsage;
-        private const ProcessData PROCESS_DATA_NOT_FOUND = null;
+        private const ProcessDataNew PROCESS_DATA_NOT_FOUND = null;
         public double TotalkWhUsage;
         public double TotalkWhUsageUserProcesses;
         public double TotalkWhSaved;

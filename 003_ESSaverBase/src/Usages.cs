@@ -6,6 +6,7 @@ using System.Data.SQLite;
 using System.Data;
 using System.Threading;
 using ErrorLogger;
+using ESSaverProcess;
 
 
 namespace ESSaverBase
@@ -20,7 +21,7 @@ namespace ESSaverBase
         /// This is read once, when the single instance is built, and falls back to "en-US" when no
         /// language is configured.
         /// </summary>
-        readonly string strCulture = RegistryAccess.GetStringRegistryValue("CONFIGURATION", "Language", "en-US");
+        readonly string strCulture = RegistryReader.GetStringRegistryValue("CONFIGURATION", "Language", "en-US");
         static Usages _instance = null;
         public ESSaverSingleton EssaverIniFile;
         public double CarbonHardwareSaved = 0.0;

@@ -5,6 +5,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Data;
 using ErrorLogger;
+using ESSaverProcess;
 
 namespace ESSaverBase
 {
@@ -15,11 +16,11 @@ namespace ESSaverBase
     {
         public double CurrentWattUsage;
         public double TotalkWhUsage;
-        private readonly string strCulture = RegistryAccess.GetStringRegistryValue("CONFIGURATION", "Language", "en-US");
+        private readonly string strCulture = RegistryReader.GetStringRegistryValue("CONFIGURATION", "Language", "en-US");
         public List<string> DeviceList = new List<string>();
         private DataSet dataSetUsb;
 
-        public ESSaverSingleton essaverIniFile;
+        public ESSaverSingleton essaverIniFile = ESSaverSingleton.Instance;
         private uint deviceCount = 0;
         private string deviceName;
 
@@ -136,7 +137,7 @@ namespace ESSaverBase
                     deviceName=string.Empty;
                     DeviceInfo deviceData;
                     RAWINPUTDEVICELIST rid = (RAWINPUTDEVICELIST) (Marshal.PtrToStructure(
-                        new IntPtr(pRawInputDeviceList.ToInt32() + (dwSize * i)), typeof(RAWINPUTDEVICELIST)));
+                        new IntPtr(pRawInputDeviceList.ToInt64() + (dwSize * i)), typeof(RAWINPUTDEVICELIST)));
                     // A first call with no buffer only reports the size of the name. Devices that
                     // report zero are skipped and add no list entry.
                     GetRawInputDeviceInfo(rid.hDevice,RIDI_DEVICENAME,IntPtr.Zero,ref pcbSize);
@@ -174,7 +175,17 @@ namespace ESSaverBase
         /// Save the current trace to XML file
         /// </summary>
         public void SaveXML()
-        {                     
+        {
+            // One row per DeviceList entry "index|description|type".
+            dataSetUsb = new DataSet("UsbDevices");
+            DataTable devices = dataSetUsb.Tables.Add("Device");
+            devices.Columns.Add("Index");
+            devices.Columns.Add("Description");
+            devices.Columns.Add("Type");
+            foreach (string device in DeviceList)
+            {
+                devices.Rows.Add(device.Split('|'));
+            }
             dataSetUsb.WriteXml(essaverIniFile.USBXMLFile);
         }
 

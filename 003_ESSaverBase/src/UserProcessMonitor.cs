@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
+using ESSaverProcess;
 
 namespace ESSaverBase
 {
@@ -18,7 +19,7 @@ namespace ESSaverBase
         /// The culture is read once for each instance. An absent value is meant to fall back to the
         /// "en-US" argument.
         /// </summary>
-        private readonly string strCulture = RegistryAccess.GetStringRegistryValue("CONFIGURATION", "Language", "en-US");
+        private readonly string strCulture = RegistryReader.GetStringRegistryValue("CONFIGURATION", "Language", "en-US");
         private string ActiveWindow = string.Empty;
 
     [DllImport("user32.dll")]

@@ -15,7 +15,7 @@ namespace LanroTra
             GarlefenRegistry GarlefenReg1 = new GarlefenRegistry();
             //Get install date
 
-            string ApplicationInstallDateString = ESSaverBase.RegistryAccess.GetStringRegistryValue("rewddfkelerrrrrr","Language","LEEG");
+            string ApplicationInstallDateString = ESSaverProcess.RegistryReader.GetStringRegistryValue("rewddfkelerrrrrr","Language","LEEG");
             // The default means no date is stored, so today is used and the full 30 days remain.
             if (ApplicationInstallDateString == "LEEG")
             {
@@ -42,7 +42,7 @@ namespace LanroTra
 
         public bool SetInstallDate()
         {
-            ESSaverBase.RegistryAccess.SetStringRegistryValue("rewddfkelerrrrrr", "Language", DateTime.Now.ToString("d"));
+            ESSaverProcess.RegistryReader.SetStringRegistryValue("rewddfkelerrrrrr", "Language", DateTime.Now.ToString("d"));
 
             return true;
         }

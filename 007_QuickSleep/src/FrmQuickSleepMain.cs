@@ -277,6 +277,7 @@ namespace QuickSleep
 			if (!TooltipShow)
 			{
 				TooltipShow = true;
+				trayIcon.ShowBalloonTip(10000, "Quicksleep", applicationname, ToolTipIcon.Info);
 			}
 		}
 
@@ -285,16 +286,18 @@ namespace QuickSleep
 			if (!TooltipShow)
 			{
 				TooltipShow = true;
+				trayIcon.ShowBalloonTip(10000, kind, message, ToolTipIcon.Info);
 			}
 		}
 
-		public void ShowBalloontip(string message, string kind, bool fromActiveApplications)
+		public void ShowBalloontip(string title, string message, bool fromActiveApplications)
 		{
 			// fromActiveApplications bypasses the TooltipShow check. Use of the non-short-circuit
 			// | has no side effect here.
 			if (!TooltipShow | fromActiveApplications)
 			{
 				TooltipShow = true;
+				trayIcon.ShowBalloonTip(10000, title, message, ToolTipIcon.Info);
 			}
 		}
 
@@ -392,7 +395,7 @@ namespace QuickSleep
 						}
 						// The memory wattage is read after characteristics are loaded, so it
 						// reflects any data just fetched from the server.
-						XmlCharacterisations data = XmlCharacterisations.Instance;
+						EnergyCharacterization data = EnergyCharacterization.Instance;
 						essaversingleton.PowerMemory = data.MemoryWatt;
 
 						SplashScreen.SetStatus("Starting monitoring");
@@ -400,6 +403,13 @@ namespace QuickSleep
 
 						energyscheme = EnergySchemeMonitor.Instance;
 						processmonitor = ProcessMonitor.Instance;
+						// ProcessMonitor.UpdateFigures counts one RefreshProcesses per tick.
+						WMIProcessCounters.Instance.TimerInterval = essaversingleton.RefreshProcesses;
+						timeruserprocesses = StartTimer(essaversingleton.RefreshProcesses, timeruserprocesses_Elapsed);
+						timerenergyscheme = StartTimer(essaversingleton.RefreshEnergyScheme, timerenergyscheme_Elapsed);
+						timerproces = StartTimer(essaversingleton.RefreshUserProces, timerproces_Elapsed);
+						timersenddata = StartTimer(essaversingleton.RefreshHardware, timersenddata_Elapsed);
+						timerscheduler = StartTimer(essaversingleton.RefreshHardware, timerscheduler_Elapsed);
 
 						ComputerTypeEnum computerType;
 						// Only the exact, case-sensitive text "Laptop / Mobile" maps to Mobile;
@@ -442,6 +452,14 @@ namespace QuickSleep
 			catch (Exception)
 			{
 			}
+		}
+
+		private static Timer StartTimer(int interval, ElapsedEventHandler handler)
+		{
+			Timer timer = new Timer(interval);
+			timer.Elapsed += handler;
+			timer.Start();
+			return timer;
 		}
 
 		private void timerscheduler_Elapsed(object sender, ElapsedEventArgs e)
@@ -560,7 +578,7 @@ namespace QuickSleep
 
 			this.Cursor = Cursors.WaitCursor;
 
-			var about = new ESSaverInfo.About();
+			var about = new LanroTra.FrmAbout();
 			((Form)about).ShowDialog();
 
 			this.Cursor = Cursors.Default;
@@ -712,11 +730,6 @@ namespace QuickSleep
 
 							var dayusagessession = ESSaverInfo.ESSaverFunctions.Instance;
 							dayusagessession.CalculateSavings(timespan.TotalSeconds + rndtime, essaversingleton.PowerPCMonitor);
-							
-
-						}
-						else
-						{
 							useridletime.UserWasIdle = false;
 						}
 					}
@@ -798,6 +811,11 @@ namespace QuickSleep
 				essaverreportfields.KWHProcessSaved = processmonitor.TotalkWhSaved;
 				essaverreportfields.KWHUserIdleSaved = processmonitor.TotalkWhSavedUserProcesses;
 				#endregion
+
+				Usages.Instance.AddUsage(essaverreportfields.KWHHardware, essaverreportfields.KWHProcess, essaverreportfields.KWHUserIdle,
+					essaverreportfields.KWHHardwareSaved, essaverreportfields.KWHProcessSaved, essaverreportfields.KWHUserIdleSaved,
+					essaverreportfields.MonitorTime, essaverreportfields.IdleTime, essaverreportfields.SavingsTime, essaverreportfields.SaveSetting);
+				processmonitor.SaveProcessUsages();
 				if (essaversingleton == null)
 				{
 					essaversingleton = ESSaverSingleton.Instance;

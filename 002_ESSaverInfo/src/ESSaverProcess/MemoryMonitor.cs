@@ -13,7 +13,7 @@ namespace ESSaverProcess
     /// <summary>
     /// Has no fields or methods; constructing it has no other effect.
     /// </summary>
-    class MemoryMonitor
+    partial class MemoryMonitor
     {
         public MemoryMonitor()
         {
