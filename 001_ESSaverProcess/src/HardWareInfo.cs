@@ -55,8 +55,15 @@ namespace ESSaverProcess
             }
             eventLoghardware.Source = "ESSaverHardware";
             eventLoghardware.Log = "ESSaverHardware";
-            // The size must be a multiple of 64 KB: 49984 = 781 × 64.
-            eventLoghardware.MaximumKilobytes = 49984;
+            // The size must be a multiple of 64 KB: 49984 = 781 × 64. Mono's event log has no
+            // size policy.
+            try
+            {
+                eventLoghardware.MaximumKilobytes = 49984;
+            }
+            catch (NotSupportedException)
+            {
+            }
         }
 
         public static HardwareInfo Instance

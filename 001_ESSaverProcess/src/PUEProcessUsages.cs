@@ -47,7 +47,14 @@ namespace ESSaverProcess
             }
             eventLogprivate.Source = "ESSaver";
             eventLogprivate.Log = "ESSaver";
-            eventLogprivate.MaximumKilobytes = 49984;
+            // Mono's event log has no size policy.
+            try
+            {
+                eventLogprivate.MaximumKilobytes = 49984;
+            }
+            catch (NotSupportedException)
+            {
+            }
         }
         #endregion ----- constructor -----
 

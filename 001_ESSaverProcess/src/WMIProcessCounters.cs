@@ -76,7 +76,7 @@ namespace ESSaverProcess
                 {
                     WMIProcessData data = new WMIProcessData();
 
-                    data.ProcessID = Convert.ToInt16(obj["IDProcess"]);
+                    data.ProcessID = Convert.ToInt32(obj["IDProcess"]);
                     data.ProcessName = obj["Name"].ToString().ToLower();
                     // A name containing "*32" loses its last four characters, so "app *32" becomes
                     // "app".

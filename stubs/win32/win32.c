@@ -92,14 +92,20 @@ static int window_title(Display *d, Window w, char *text, int size)
 
 int GetLastInputInfo(LASTINPUTINFO *info)
 {
+    static uint64_t last_input;
     struct timespec now;
+    uint64_t input;
     XScreenSaverInfo *saver;
     int event_base, error_base, ok = 0;
     Display *d = lock_display();
     if (d && XScreenSaverQueryExtension(d, &event_base, &error_base) && (saver = XScreenSaverAllocInfo())) {
         if (XScreenSaverQueryInfo(d, DefaultRootWindow(d), saver)) {
             clock_gettime(CLOCK_MONOTONIC, &now);
-            info->dwTime = (uint32_t)((uint64_t)now.tv_sec * 1000 + now.tv_nsec / 1000000 - saver->idle);
+            input = (uint64_t)now.tv_sec * 1000 + now.tv_nsec / 1000000 - saver->idle;
+            /* The server's idle time and this clock are read at different moments: only a
+               move of more than that jitter is a new input. */
+            if (input > last_input + 50) last_input = input;
+            info->dwTime = (uint32_t)last_input;
             ok = 1;
         }
         XFree(saver);
@@ -205,7 +211,7 @@ int FindWindow(const char *class_name, const char *window_name)
     unsigned int count = 0, i;
     int found = 0;
     char title[1024];
-    XClassHint hint;
+    XClassHint hint = { NULL, NULL };
     Window *windows;
     Display *d = lock_display();
     if (d) {
@@ -240,26 +246,21 @@ int SendMessage(int hwnd, int message, int wparam, int lparam)
     return 0;
 }
 
-/* The X input devices that stand for real ones: the slave and floating devices. */
-static XIDeviceInfo *input_devices(Display *d, int *count)
+/* The X input devices that stand for real ones are the slave and floating devices. */
+static int is_device(const XIDeviceInfo *device)
 {
-    int all, i, kept = 0;
-    XIDeviceInfo *devices = XIQueryDevice(d, XIAllDevices, &all);
-    for (i = 0; devices && i < all; i++)
-        if (devices[i].use == XISlavePointer || devices[i].use == XISlaveKeyboard || devices[i].use == XIFloatingSlave)
-            devices[kept++] = devices[i];
-    *count = kept;
-    return devices;
+    return device->use == XISlavePointer || device->use == XISlaveKeyboard || device->use == XIFloatingSlave;
 }
 
 unsigned int GetRawInputDeviceList(RAWINPUTDEVICELIST *list, unsigned int *number, unsigned int size)
 {
-    int count = 0, i;
+    int all = 0, count = 0, i;
     unsigned int result = (unsigned int)-1;
     XIDeviceInfo *devices = NULL;
     Display *d = lock_display();
     if (d && size == sizeof(RAWINPUTDEVICELIST)) {
-        devices = input_devices(d, &count);
+        devices = XIQueryDevice(d, XIAllDevices, &all);
+        for (i = 0; i < all; i++) count += is_device(&devices[i]);
         if (!list) {
             *number = (unsigned int)count;
             result = 0;
@@ -267,10 +268,11 @@ unsigned int GetRawInputDeviceList(RAWINPUTDEVICELIST *list, unsigned int *numbe
             *number = (unsigned int)count;
             errno = ENOBUFS;
         } else {
-            for (i = 0; i < count; i++) {
-                list[i].hDevice = (void *)(intptr_t)devices[i].deviceid;
-                list[i].dwType = devices[i].use == XISlavePointer ? RIM_TYPEMOUSE
-                               : devices[i].use == XISlaveKeyboard ? RIM_TYPEKEYBOARD : RIM_TYPEHID;
+            for (i = 0, count = 0; i < all; i++) {
+                if (!is_device(&devices[i])) continue;
+                list[count].hDevice = (void *)(intptr_t)devices[i].deviceid;
+                list[count++].dwType = devices[i].use == XISlavePointer ? RIM_TYPEMOUSE
+                                     : devices[i].use == XISlaveKeyboard ? RIM_TYPEKEYBOARD : RIM_TYPEHID;
             }
             result = (unsigned int)count;
         }
@@ -289,9 +291,9 @@ unsigned int GetRawInputDeviceInfo(void *device, unsigned int command, void *dat
     XIDeviceInfo *devices = NULL;
     Display *d = lock_display();
     if (d && command == RIDI_DEVICENAME) {
-        devices = input_devices(d, &count);
+        devices = XIQueryDevice(d, XIAllDevices, &count);
         for (i = 0; i < count; i++) {
-            if (devices[i].deviceid == (int)(intptr_t)device) {
+            if (is_device(&devices[i]) && devices[i].deviceid == (int)(intptr_t)device) {
                 char device_name[256], *c;
                 snprintf(device_name, sizeof device_name, "%s", devices[i].name);
                 for (c = device_name; *c; c++)
