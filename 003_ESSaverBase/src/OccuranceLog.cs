@@ -216,12 +216,12 @@ namespace ESSaverBase
                     const string updateCommand = "update tblOccurancelog set numberofseconds = (numberofseconds + @numberofseconds), SavedKWH = (SavedKWH + @savedkwh), SavedCarbon = (SavedCarbon + @savedcarbon), savedeuro = (savedeuro + @savedeuro) where datum = @datum and saveKind = @savekind";
 
                     // create the parameters
-                    SQLiteParameter numberOfSecondsP = new SQLiteParameter("@numberofseconds", SqlDbType.Int) { Value = numberOfSeconds };
-                    SQLiteParameter savedKWHP = new SQLiteParameter("@savedkwh", SqlDbType.Float) { Value = savedKWH };
-                    SQLiteParameter savedCarbonP = new SQLiteParameter("@savedcarbon", SqlDbType.Float) { Value = savedCarbon };
-                    SQLiteParameter savedEuroP = new SQLiteParameter("@savedeuro", SqlDbType.Float) { Value = savedEuro };
-                    SQLiteParameter datetimeP = new SQLiteParameter("@datum", SqlDbType.VarChar) { Value = datum };
-                    SQLiteParameter saveKindP = new SQLiteParameter("@savekind", SqlDbType.VarChar) { Value = saveKind ?? string.Empty };
+                    SQLiteParameter numberOfSecondsP = new SQLiteParameter("@numberofseconds", DbType.Int32) { Value = numberOfSeconds };
+                    SQLiteParameter savedKWHP = new SQLiteParameter("@savedkwh", DbType.Double) { Value = savedKWH };
+                    SQLiteParameter savedCarbonP = new SQLiteParameter("@savedcarbon", DbType.Double) { Value = savedCarbon };
+                    SQLiteParameter savedEuroP = new SQLiteParameter("@savedeuro", DbType.Double) { Value = savedEuro };
+                    SQLiteParameter datetimeP = new SQLiteParameter("@datum", DbType.String) { Value = datum };
+                    SQLiteParameter saveKindP = new SQLiteParameter("@savekind", DbType.String) { Value = saveKind ?? string.Empty };
                     // add the parameters
                     command2.Parameters.Add(numberOfSecondsP);
                     command2.Parameters.Add(savedKWHP);

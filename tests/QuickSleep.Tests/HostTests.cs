@@ -77,6 +77,24 @@ namespace QuickSleep.Tests
         }
 
         [Fact]
+        public void MouseMoveOverTheTrayFormTurnsTheMonitorBackOn()
+        {
+            FrmQuickSleepMain form = Tray.Start();
+            ESSaverSingleton.WindowsL windowsKeyL = form.essaversingleton.WindowsKeyL;
+            try
+            {
+                form.essaversingleton.WindowsKeyL = ESSaverSingleton.WindowsL.AlwaysDisableMonitor;
+                form.energyscheme.TrunOFFMonitor();
+                Tray.Call(form, "FrmMain_MouseMove");
+                Assert.Equal(ScreenSaverOff, ScreenSaverState());
+            }
+            finally
+            {
+                form.essaversingleton.WindowsKeyL = windowsKeyL;
+            }
+        }
+
+        [Fact]
         public void UserProcessMonitorListsAnOpenWindowByItsTitle()
         {
             // An application is kept when a process of its title runs, as this test's own does.

@@ -33,6 +33,8 @@ namespace QuickSleep.Tests
             Assert.Equal(model, RegistryReader.GetStringRegistryValue("CHARACTERIZATION", "CPUTYPE", string.Empty));
             Assert.Equal(new CPUCharacterization().SetPowerIndex(model).ToString(),
                 RegistryReader.GetStringRegistryValue("CHARACTERIZATION", "CPUBENCHMARK", string.Empty));
+            // SuspendState is "Suspend", so the start switches hibernation off.
+            Assert.Equal(0, Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Power").GetValue("HibernateEnabled"));
         }
 
         [Fact]
