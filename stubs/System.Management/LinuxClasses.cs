@@ -16,33 +16,22 @@ namespace System.Management
 
         public static List<ManagementObject> Read(string scope, string wmiClass)
         {
-            bool wmiScope = scope.Trim('\\').Equals(@"root\wmi", StringComparison.OrdinalIgnoreCase);
-            switch (wmiClass.ToLowerInvariant())
+            // The wifi class lives in root\wmi, the others in root\CIMV2.
+            string name = wmiClass.ToLowerInvariant();
+            if (scope.Trim('\\').Equals(@"root\wmi", StringComparison.OrdinalIgnoreCase) != (name == "msndis_80211_receivedsignalstrength"))
             {
-                case "msndis_80211_receivedsignalstrength":
-                    if (wmiScope) return WirelessSignals();
-                    break;
-                case "win32_perfformatteddata_perfproc_process":
-                    if (!wmiScope) return Processes();
-                    break;
-                case "win32_processor":
-                    if (!wmiScope) return Processors();
-                    break;
-                case "win32_physicalmemory":
-                    if (!wmiScope) return PhysicalMemory();
-                    break;
-                case "win32_networkadapter":
-                    if (!wmiScope) return NetworkAdapters(false);
-                    break;
-                case "win32_networkadapterconfiguration":
-                    if (!wmiScope) return NetworkAdapters(true);
-                    break;
-                case "win32_videocontroller":
-                    if (!wmiScope) return VideoControllers();
-                    break;
-                case "win32_systemenclosure":
-                    if (!wmiScope) return SystemEnclosures();
-                    break;
+                throw new ManagementException("Invalid class");
+            }
+            switch (name)
+            {
+                case "msndis_80211_receivedsignalstrength": return WirelessSignals();
+                case "win32_perfformatteddata_perfproc_process": return Processes();
+                case "win32_processor": return Processors();
+                case "win32_physicalmemory": return PhysicalMemory();
+                case "win32_networkadapter": return NetworkAdapters(false);
+                case "win32_networkadapterconfiguration": return NetworkAdapters(true);
+                case "win32_videocontroller": return VideoControllers();
+                case "win32_systemenclosure": return SystemEnclosures();
             }
             throw new ManagementException("Invalid class");
         }
