@@ -190,6 +190,9 @@ namespace QuickSleep
 				timerenergyscheme.Enabled = false;
 				timerscheduler.Enabled = false;
 				SaveValuesToDB();
+				// The icon leaves the tray at once; under Mono a tray icon left to the finalizer
+				// keeps the process from ending.
+				trayIcon.Dispose();
 				this.Cursor = Cursors.Default;
 			}
 			catch (Exception)
