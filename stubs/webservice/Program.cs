@@ -2,7 +2,7 @@
 // 127.0.0.1 that answers QuickSleep's WebServiceCaller from its own data folder:
 //   POST /ping             "OK"
 //   POST /characteristics  the rows "cpuwatt|cpuusage|watt@" stored for the form field cputype in
-//                          characteristics.txt ("cpu name;rows"), else the generic rows ("*")
+//                          characteristics.txt ("cpu name;rows", # comments), else the generic rows ("*")
 //   POST /version          the newest version, from version.txt
 //   POST /report           appends the reported fields to reports.txt
 // Usage: mono WebServiceStub.exe PORT [DATAFOLDER]
@@ -56,7 +56,7 @@ namespace WebServiceStub
                     break;
                 case "characteristics":
                     string generic = string.Empty;
-                    foreach (string line in File.ReadAllLines(Path.Combine(data, "characteristics.txt")))
+                    foreach (string line in File.ReadAllLines(Path.Combine(data, "characteristics.txt")).Where(l => !l.StartsWith("#")))
                     {
                         int separator = line.IndexOf(';');
                         string cpu = separator > 0 ? line.Substring(0, separator) : string.Empty;
