@@ -148,14 +148,33 @@ namespace QuickSleep.Tests
         }
 
         [Fact]
-        public void LicenceCheckRefusesAMissingOrWrongLicenceFileAndAnEmptyKey()
+        public void StartWithALicenceFileSaysItDoesNotMatchAndIsNotRegistered()
         {
-            string licence = Path.Combine(Path.GetTempPath(), "quicksleep-test.license");
-            File.Delete(licence);
-            Assert.False(Crypt.RegistrationOK(licence, "TEST-KEY", Environment.MachineName));
-            File.WriteAllText(licence, "not the hash of the key");
-            Assert.False(Crypt.RegistrationOK(licence, "TEST-KEY", Environment.MachineName));
-            Assert.False(Crypt.RegistrationOK(licence, string.Empty, Environment.MachineName));
+            string licence = Path.Combine(Application.StartupPath, "license.license");
+            bool answered = false;
+            using (System.Windows.Forms.Timer answer = new System.Windows.Forms.Timer { Interval = 200 })
+            {
+                // Answers the start's message box, as a user clicks OK.
+                answer.Tick += (sender, e) =>
+                {
+                    Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(open => open.Text == "Trial limitations");
+                    if (box != null) { answered = true; box.Close(); }
+                };
+                File.WriteAllText(licence, "a licence");
+                try
+                {
+                    answer.Start();
+                    FrmQuickSleepMain form = new FrmQuickSleepMain();
+                    // The start closes the form in its own load, after which Mono's Show throws.
+                    Assert.Throws<ObjectDisposedException>(() => form.Show());
+                    Assert.True(answered);
+                    Assert.DoesNotContain("REGISTERED", form.Text);
+                }
+                finally
+                {
+                    File.Delete(licence);
+                }
+            }
         }
 
         [Fact]
