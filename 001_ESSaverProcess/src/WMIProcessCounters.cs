@@ -252,10 +252,9 @@ namespace ESSaverProcess
                 Thread.CurrentThread.CurrentUICulture = new CultureInfo(strCulture);
 
                 if (DatabaseLocation.Length == 0)
-                    DatabaseLocation = Path.Combine(Environment.SpecialFolder.ApplicationData.ToString(), 
-                                                    "ESSaver");
-                // GetDirectoryName drops the last path segment, so "C:\Data\ESSaver" gives
-                // "C:\Data\essaver.sqlite".
+                    DatabaseLocation = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), 
+                                                    "ESSaver", "essaver.sqlite");
+                // GetDirectoryName drops the file name: the database is essaver.sqlite in that folder.
                 string fileName = Path.Combine(Path.GetDirectoryName(DatabaseLocation), "essaver.sqlite");                    
                 cnn.ConnectionString = "Data Source=" + fileName + 
                                        ";New=True;Compress=True;Synchronous=Off";

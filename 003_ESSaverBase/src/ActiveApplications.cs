@@ -111,7 +111,7 @@ namespace ESSaverBase
 
                 if (ApplicationList.Count > 0)
                 {
-                    for (int i = 0; i < ApplicationList.Count - 1; i++)
+                    for (int i = 0; i < ApplicationList.Count; i++)
                     {
                         if (i <= ApplicationList.Count)
                         {

@@ -306,6 +306,14 @@ namespace ESSaverBase
                 {
                     WindowsKeyL = WindowsL.LockAndSwitchOffMonitorAndHD;
                 }
+                else if(windowsl =="AlwaysDisableMonitor")
+                {
+                    WindowsKeyL = WindowsL.AlwaysDisableMonitor;
+                }
+                else if(windowsl =="TurnOnMonitorWhenLockScreen")
+                {
+                    WindowsKeyL = WindowsL.TurnOnMonitorWhenLockScreen;
+                }
                 else
                 {
                     WindowsKeyL = WindowsL.LockSystem;

@@ -161,13 +161,13 @@ namespace QuickSleep
 			// Required for Windows Form Designer support
 			//
 			InitializeComponent();
-			// Registering autostart on every launch keeps the "Quicksleep" entry in place.
+			// Registering autostart on every launch keeps the QuickSleep.exe entry in place.
 			Closing += Form_Closing;
 
 			// The last usage values are saved when the application exits.
 			Application.ApplicationExit += OnApplicationExit;
 			Autostart autostart = new Autostart();
-			autostart.SetAutoStart("Quicksleep");
+			autostart.SetAutoStart("\\QuickSleep.exe");
 		}
 
 		private void OnApplicationExit(object sender, EventArgs e)
@@ -406,6 +406,7 @@ namespace QuickSleep
 
 						energyscheme = EnergySchemeMonitor.Instance;
 						processmonitor = ProcessMonitor.Instance;
+						userprocessmonitor = new UserProcessMonitor(essaversingleton.Threshold);
 						// ProcessMonitor.UpdateFigures counts one RefreshProcesses per tick.
 						WMIProcessCounters.Instance.TimerInterval = essaversingleton.RefreshProcesses;
 						timeruserprocesses = StartTimer(essaversingleton.RefreshProcesses, timeruserprocesses_Elapsed);
@@ -668,6 +669,15 @@ namespace QuickSleep
 
 		private void timerproces_Elapsed(object sender, ElapsedEventArgs e)
 		{
+			try
+			{
+				userprocessmonitor.Update();
+				userprocessmonitor.Suspend();
+				processmonitor.TotalkWhSavedUserProcesses = userprocessmonitor.CalculateActiveApplicationSavings();
+			}
+			catch (Exception)
+			{
+			}
 		}
 
 		private void timeruserprocesses_Elapsed(object sender, ElapsedEventArgs e)

@@ -100,7 +100,7 @@ int GetLastInputInfo(LASTINPUTINFO *info)
     Display *d = lock_display();
     if (d && XScreenSaverQueryExtension(d, &event_base, &error_base) && (saver = XScreenSaverAllocInfo())) {
         if (XScreenSaverQueryInfo(d, DefaultRootWindow(d), saver)) {
-            clock_gettime(CLOCK_MONOTONIC, &now);
+            clock_gettime(CLOCK_MONOTONIC_COARSE, &now);
             input = (uint64_t)now.tv_sec * 1000 + now.tv_nsec / 1000000 - saver->idle;
             /* The server's idle time and this clock are read at different moments: only a
                move of more than that jitter is a new input. */

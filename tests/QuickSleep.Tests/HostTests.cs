@@ -63,6 +63,7 @@ namespace QuickSleep.Tests
             Thread.Sleep(3500);
             Assert.True(idle.AantalSecondenSindsLaatsteInteractie >= 2);
             MovePointer();
+            Assert.True(UserIdleTime.GetIdleTime() < 1000);
             Thread.Sleep(1500);
             Assert.True(idle.AantalSecondenSindsLaatsteInteractie <= 1);
         }
@@ -80,30 +81,34 @@ namespace QuickSleep.Tests
         public void MouseMoveOverTheTrayFormTurnsTheMonitorBackOn()
         {
             FrmQuickSleepMain form = Tray.Start();
-            ESSaverSingleton.WindowsL windowsKeyL = form.essaversingleton.WindowsKeyL;
+            string windowsL = form.essaversingleton.IniReadValue("SCHEME", "WindowsL", "LockSystem", false);
             try
             {
-                form.essaversingleton.WindowsKeyL = ESSaverSingleton.WindowsL.AlwaysDisableMonitor;
+                form.essaversingleton.IniWriteValue("SCHEME", "WindowsL", "AlwaysDisableMonitor");
+                form.essaversingleton.ReloadIniValues();
                 form.energyscheme.TrunOFFMonitor();
                 Tray.Call(form, "FrmMain_MouseMove");
                 Assert.Equal(ScreenSaverOff, ScreenSaverState());
             }
             finally
             {
-                form.essaversingleton.WindowsKeyL = windowsKeyL;
+                form.essaversingleton.IniWriteValue("SCHEME", "WindowsL", windowsL);
+                form.essaversingleton.ReloadIniValues();
             }
         }
 
         [Fact]
-        public void UserProcessMonitorListsAnOpenWindowByItsTitle()
+        public void UserProcessTimerListsAnOpenWindowByItsTitle()
         {
             // An application is kept when a process of its title runs, as this test's own does.
             string title = Process.GetCurrentProcess().ProcessName;
+            FrmQuickSleepMain form = Tray.Start();
             using (Form window = ShowWindow(title))
+            using (Form focused = ShowWindow("QuickSleep test window"))
             {
-                UserProcessMonitor monitor = new UserProcessMonitor(5);
-                monitor.Update();
-                Assert.Contains(monitor.activeApplications.ApplicationList, application => application.ApplicationName == title);
+                Tray.Call(form, "timerproces_Elapsed");
+                // The window without the focus is marked suspended.
+                Assert.Equal(ApplicationStatus.Suspended, form.userprocessmonitor.activeApplications.ApplicationList.Single(application => application.ApplicationName == title).Status);
             }
         }
 

@@ -35,6 +35,8 @@ namespace QuickSleep.Tests
                 RegistryReader.GetStringRegistryValue("CHARACTERIZATION", "CPUBENCHMARK", string.Empty));
             // SuspendState is "Suspend", so the start switches hibernation off.
             Assert.Equal(0, Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Power").GetValue("HibernateEnabled"));
+            // The autostart entry names the program's file.
+            Assert.EndsWith(@"\QuickSleep.exe", (string)Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run").GetValue("ESSaverPUE"));
         }
 
         [Fact]
