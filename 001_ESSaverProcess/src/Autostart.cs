@@ -25,8 +25,10 @@ namespace ESSaverProcess
                     Util.SetAutoStart("ESSaverPUE", @pathname + applicationName);
                     RegistryReader.SetStringRegistryValue("CONFIGURATION", "Autostartmonitor", "1");
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    ErrorLogger.ErrorLogger errorLog = new ErrorLogger.ErrorLogger();
+                    errorLog.WriteToErrorLog(ex.Message, ex.StackTrace, ex.InnerException + "SetAutoStart");
                 }
             }
         }

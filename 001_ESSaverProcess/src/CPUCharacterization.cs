@@ -37,7 +37,7 @@ namespace ESSaverProcess
                 newcpu = newcpu.Replace("()", string.Empty);
 
                 // read all the possible benchmark values from a CSV
-                string benchmarkPath = Path.Combine(Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).AbsolutePath),
+                string benchmarkPath = Path.Combine(Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath),
                                                     "Benchmarks.csv");
                 if (File.Exists(benchmarkPath))
                 {

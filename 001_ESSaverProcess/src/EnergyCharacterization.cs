@@ -199,6 +199,9 @@ namespace ESSaverProcess
                     sqlcmd.CommandType = CommandType.Text;
 
                     int cntr = System.Convert.ToInt32(sqlcmd.ExecuteScalar());
+                    // The stored CPU with the lowest usage row names the characteristics to load.
+                    sqlcmd.CommandText = @"select cpuname from tblCharacteristics order by cpuusage limit 1";
+                    s = System.Convert.ToString(sqlcmd.ExecuteScalar());
 
                     sqlcmd.Dispose();
                     if (cntr > 0)

@@ -226,7 +226,7 @@ namespace ESSaverProcess
 
         /// <summary>
         /// Key is concatenated into the WQL query, so it must be a WMI class name. Every exception
-        /// is swallowed, and items added before it stay in the list.
+        /// is logged, and items added before it stay in the list.
         /// </summary>
         private void InsertInfo(string Key)
         {
@@ -247,10 +247,10 @@ namespace ESSaverProcess
                 {
                     try
                     {
-                        // If Name is missing, the Category from the previous object carries over.
                         DeviceDescription = o["Name"].ToString();
                     }
-                    catch { }
+                    // If Name is missing, the items get no category rather than the previous object's.
+                    catch { DeviceDescription = string.Empty; }
 
                     // return, not continue: this ends the whole class at the first object without
                     // properties.
@@ -301,8 +301,10 @@ namespace ESSaverProcess
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ErrorLogger.ErrorLogger errorLog = new ErrorLogger.ErrorLogger();
+                errorLog.WriteToErrorLog(ex.Message, ex.StackTrace, ex.InnerException + "InsertInfo " + Key);
             }
         }
     }

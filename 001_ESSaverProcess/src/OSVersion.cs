@@ -71,7 +71,7 @@ namespace ESSaverProcess
                     case 0: operatingSystem = "OS X"; break;
                     case 1: operatingSystem = "OS X Snow Leopard"; break;
                     case 2: operatingSystem = "OS X "; break;
-                    default: operatingSystem = "Windows XP"; break;
+                    default: break;
                 }
             }
 

@@ -272,11 +272,15 @@ namespace ESSaverProcess
                     sqlcmd.ExecuteNonQuery();
                     sqlcmd.Dispose();
                 }
-                catch (SQLiteException)
+                catch (SQLiteException er)
                 {
+                    ErrorLogger.ErrorLogger errorLog = new ErrorLogger.ErrorLogger();
+                    errorLog.WriteToErrorLog(er.Message, er.StackTrace, er.InnerException + "sqlite AddProcessUsagesPUE");
                 }
-                catch (Exception)
+                catch (Exception er)
                 {
+                    ErrorLogger.ErrorLogger errorLog = new ErrorLogger.ErrorLogger();
+                    errorLog.WriteToErrorLog(er.Message, er.StackTrace, er.InnerException + "AddProcessUsagesPUE");
                 }
                 finally
                 {
@@ -299,7 +303,7 @@ namespace ESSaverProcess
                 erf.Carbon.ToString("0.0000000", System.Globalization.CultureInfo.InvariantCulture) + '|' + erf.Euro.ToString("0.000000000", System.Globalization.CultureInfo.InvariantCulture) + '|' + erf.KWHSaved.ToString("0.000000000", System.Globalization.CultureInfo.InvariantCulture) + '|' +
                 erf.CarbonSaved.ToString("0.0000000", System.Globalization.CultureInfo.InvariantCulture) + '|' + erf.EuroSaved.ToString("0.000000000", System.Globalization.CultureInfo.InvariantCulture) + '|' + erf.SaveSetting.ToString() + '|' +
                 erf.KWHHardware.ToString("0.000000000", System.Globalization.CultureInfo.InvariantCulture) + '|' + erf.KWHProcess.ToString("0.000000000", System.Globalization.CultureInfo.InvariantCulture) + '|' + erf.KWHUserIdle.ToString("0.000000000", System.Globalization.CultureInfo.InvariantCulture) + '|' +
-                (erf.KWHHardwareSaved + 1).ToString("0.000000000", System.Globalization.CultureInfo.InvariantCulture) + '|' + erf.KWHProcessSaved.ToString("0.000000000", System.Globalization.CultureInfo.InvariantCulture) + '|' + erf.KWHUserIdleSaved.ToString("0.000000000", System.Globalization.CultureInfo.InvariantCulture);
+                erf.KWHHardwareSaved.ToString("0.000000000", System.Globalization.CultureInfo.InvariantCulture) + '|' + erf.KWHProcessSaved.ToString("0.000000000", System.Globalization.CultureInfo.InvariantCulture) + '|' + erf.KWHUserIdleSaved.ToString("0.000000000", System.Globalization.CultureInfo.InvariantCulture);
 
                 //To store the daily usage into the eventlog
                 this.eventLogprivate.WriteEntry(string.Format("DailyUsage|{0}", eventMessage));

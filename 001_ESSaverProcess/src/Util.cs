@@ -8,23 +8,25 @@ namespace ESSaverProcess
 
         public static void SetAutoStart(string keyName,string assemblyLocation)
         {
-            RegistryKey regKey = Registry.LocalMachine.CreateSubKey(RUN_LOCATION);
-            if(regKey != null) regKey.SetValue(keyName,assemblyLocation);
+            using (RegistryKey regKey = Registry.LocalMachine.CreateSubKey(RUN_LOCATION))
+                if(regKey != null) regKey.SetValue(keyName,assemblyLocation);
         }
 
         public static bool IsAutoStartEnabled(string keyName,string assemblyLocation)
         {
-            RegistryKey regKey = Registry.LocalMachine.CreateSubKey(RUN_LOCATION);
-            if(regKey == null) return false;
-            string val = (string) regKey.GetValue(keyName);
-            if(val == null) return false;
-            return val == assemblyLocation;
+            using (RegistryKey regKey = Registry.LocalMachine.OpenSubKey(RUN_LOCATION))
+            {
+                if(regKey == null) return false;
+                string val = (string) regKey.GetValue(keyName);
+                if(val == null) return false;
+                return val == assemblyLocation;
+            }
         }
 
         public static void UnSetAutoStart(string keyName)
         {
-            RegistryKey regKey = Registry.LocalMachine.CreateSubKey(RUN_LOCATION);
-            regKey.DeleteValue(keyName);
+            using (RegistryKey regKey = Registry.LocalMachine.CreateSubKey(RUN_LOCATION))
+                regKey.DeleteValue(keyName, false);
         }
 
     }

@@ -136,15 +136,15 @@ namespace ESSaverProcess
                     }
                     data.ElapsedTime = Convert.ToDouble(obj["ElapsedTime"]);
 
-                    // Any priority other than 1 or 2 leaves GPU as it was.
+                    // Any other priority, such as normal (8), leaves GPU as it was.
                     int basePriority = Convert.ToInt16(obj["PriorityBase"]);
-                    // high priority  => Real time (24) && High (13)
-                    if (basePriority == 1) // Normal => GPU consuming
+                    // high priority  => Real time (24) && High (13) => GPU consuming
+                    if (basePriority == 24 || basePriority == 13)
                     {
                         data.GPU = 2;
                     }
                     // idle			=> Low (4) && Idle (19)
-                    else if (basePriority == 2)
+                    else if (basePriority == 4 || basePriority == 19)
                     {
                         data.GPU = 1;
                     }
@@ -334,7 +334,7 @@ namespace ESSaverProcess
                 string fileName = Path.Combine(Path.GetDirectoryName(DatabaseLocation), "essaver.sqlite");
                 cnn.ConnectionString = "Data Source=" + fileName + ";New=True;Compress=True;Synchronous=Off";
 
-                SQLiteDataAdapter adap = new SQLiteDataAdapter("SELECT ProcessName, ShutdownDatum FROM tblProcessUsages where shutdowndatum <> null", cnn);
+                SQLiteDataAdapter adap = new SQLiteDataAdapter("SELECT ProcessName, ShutdownDatum FROM tblProcessUsages where shutdowndatum is not null", cnn);
 
                 DataTable dtProc = new DataTable();
                 adap.Fill(dtProc);

@@ -59,7 +59,8 @@ namespace ESSaverBase
         private const int GW_OWNER = 4;
 
         /// <summary>
-        /// This grows on every UpdateList pass and is never reset in this class.
+        /// This grows on every UpdateList pass and is never reset in this class; the tray form
+        /// resets it when it has booked the savings.
         /// </summary>
         public int TotalSuspendedSeconds;
         public List<ActiveApplication> ApplicationList = new List<ActiveApplication>();
@@ -96,6 +97,12 @@ namespace ESSaverBase
         [DllImport("kernel32.dll")]
         private static extern int ResumeThread(IntPtr hThread);
 
+        [DllImport("kernel32.dll")]
+        private static extern bool CloseHandle(IntPtr hObject);
+
+        [DllImport("user32")]
+        private static extern int GetWindowThreadProcessId(int hWnd, out int lpdwProcessId);
+
         /// <summary>
         /// Each application is evaluated for a change in focus
         /// </summary>
@@ -117,19 +124,21 @@ namespace ESSaverBase
                         {
                             if (ApplicationList[i].ApplicationName == activewindow)
                             {
-                                SuspendProcess (ApplicationList[i].Pid);   
+                                ResumeProcess (ApplicationList[i].Pid);
                                 ApplicationList[i].Status = ApplicationStatus.Active;
-                                ApplicationList[i].TimeOfLastFocus = DateTime.Now;                                
+                                ApplicationList[i].TimeOfLastFocus = DateTime.Now;
+                                ApplicationList[i].NumberOfSuspendedSeconds = 0;
                             }
                             else
                             {
                                 SuspendProcess (ApplicationList[i].Pid);
                                 ApplicationList[i].Status = ApplicationStatus.Suspended;
                                 var timeSpan = DateTime.Now - ApplicationList[i].TimeOfLastFocus;
-                                // The whole time since the last focus is added on every pass. An
-                                // application unfocused for 10, 20 and 30 seconds at three passes
-                                // adds 60.
-                                TotalSuspendedSeconds += (int)timeSpan.TotalSeconds;
+                                // Only the seconds since the last pass are added: NumberOfSuspendedSeconds
+                                // holds those already counted since the last focus, so an application
+                                // unfocused for 10, 20 and 30 seconds at three passes adds 30.
+                                TotalSuspendedSeconds += (int)timeSpan.TotalSeconds - (int)ApplicationList[i].NumberOfSuspendedSeconds;
+                                ApplicationList[i].NumberOfSuspendedSeconds = (int)timeSpan.TotalSeconds;
                             }
                         }
                     }
@@ -193,7 +202,13 @@ namespace ESSaverBase
                     }
                     if (!found)
                     {
-                        ApplicationList.Add (new ActiveApplication (text));
+                        var application = new ActiveApplication (text);
+                        // A title that names no process is kept with the process of its window.
+                        if (application.Pid == 0 && GetWindowThreadProcessId (hWnd, out application.Pid) != 0)
+                        {
+                            application.InCurrentList = true;
+                        }
+                        ApplicationList.Add (application);
                     }
                 }            
             }
@@ -249,10 +264,38 @@ namespace ESSaverBase
                     // Each call raises the thread's suspend count by one. The thread runs again
                     // only after as many ResumeThread calls.
                     SuspendThread (pOpenThread);
+                    CloseHandle (pOpenThread);
                 }               
             }
             catch (Exception)
             {                
+            }
+        }
+
+        /// <summary>
+        /// Call the kernel.dll to let a suspended process run again
+        /// </summary>
+        public void ResumeProcess (int PID)
+        {
+            try
+            {
+                Process p = Process.GetProcessById (PID);
+                foreach (ProcessThread t in p.Threads)
+                {
+                    IntPtr pOpenThread = OpenThread (ThreadAccess.SUSPEND_RESUME, false, (uint)t.Id);
+                    if (pOpenThread == IntPtr.Zero)
+                    {
+                        break;
+                    }
+                    // ResumeThread returns the count before the call, so this lifts every suspend.
+                    while (ResumeThread (pOpenThread) > 1)
+                    {
+                    }
+                    CloseHandle (pOpenThread);
+                }
+            }
+            catch (Exception)
+            {
             }
         }
     }

@@ -383,7 +383,7 @@ namespace ESSaverBase
                 AuthorizationRuleCollection acl = Directory.GetAccessControl(directory).GetAccessRules(true, true, typeof(NTAccount));
                 foreach (FileSystemAccessRule rule in acl)
                 {
-                    if (rule.AccessControlType == AccessControlType.Allow)
+                    if (rule.AccessControlType == AccessControlType.Allow && (rule.FileSystemRights & FileSystemRights.WriteData) == FileSystemRights.WriteData)
                     {
                         output = true;
                         break;
@@ -407,6 +407,8 @@ namespace ESSaverBase
 
             try
             {
+                // A division of doubles by zero gives no exception, so it is raised here.
+                if (idletime == 0) throw new DivideByZeroException();
                 savescore = (savetime / idletime) * (savesetting) * (Math.PI / 2);
             }
             catch (Exception ex)

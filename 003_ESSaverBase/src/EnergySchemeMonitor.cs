@@ -99,11 +99,13 @@ namespace ESSaverBase
         }
 
         public void TrunOFFMonitor(){
+            GetActiveWindow();
             SendMessage(Handle, WM_SYSCOMMAND, SC_MONITORPOWER, MONITOR_OFF);
         }
 
         public void TrunOnMonitor()
         {
+            GetActiveWindow();
             SendMessage(Handle, WM_SYSCOMMAND, SC_MONITORPOWER, MONITOR_ON);
         }
     }

@@ -77,9 +77,8 @@ namespace ESSaverBase {
         }
 
         public bool IniReadValue(string Section, string Key, bool Default) {
-            // Only the exact string "1" reads as true. A missing value is read as "0", which gives
-            // false.
-            return (RegistryReader.GetStringRegistryValue (Section, Key, "0") == "1");
+            // Only the exact string "1" reads as true. A missing value reads as Default.
+            return (RegistryReader.GetStringRegistryValue (Section, Key, Default ? "1" : "0") == "1");
         }
     }
 }

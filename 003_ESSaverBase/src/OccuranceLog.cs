@@ -103,20 +103,19 @@ namespace ESSaverBase
                     // The value is rounded to the nearest second, with ties going to even, so
                     // 1800.5 becomes 1800.
                     int timeInSeconds = Convert.ToInt32(ts.TotalSeconds);
-                    // The update matches on datum only, so every row with that datum is updated,
-                    // whatever its savekind.
-                    const string updateCom = "update tbloccurancelog set numberofseconds = @numberofseconds, Savedkwh = @savedkwh, savedcarbon = @savedcarbon , savedeuro = @savedeuro where datum = @datum";
+                    // The update matches the datum and the lock's savekind, as the select above does.
+                    const string updateCom = "update tbloccurancelog set numberofseconds = @numberofseconds, Savedkwh = @savedkwh, savedcarbon = @savedcarbon , savedeuro = @savedeuro where datum = @datum and savekind = 'Windows Locked: Hibernation/Suspend'";
 
                     if (command2 != null)
                     {
                         command2.CommandType = CommandType.Text;
                         command2.CommandText = updateCom;
                         command2.Parameters.AddWithValue("@numberofseconds", timeInSeconds);
-                        // The ten-decimal strings follow the current thread's culture, so the
-                        // decimal separator depends on that culture.
-                        command2.Parameters.AddWithValue("@savedkwh", kwhcarboneuro.KWH.ToString("0.0000000000"));
-                        command2.Parameters.AddWithValue("@savedcarbon", kwhcarboneuro.Carbon.ToString("0.0000000000"));
-                        command2.Parameters.AddWithValue("@savedeuro", kwhcarboneuro.Euro.ToString("0.0000000000"));
+                        // The ten-decimal strings use the invariant culture, so SQLite reads them
+                        // as numbers whatever the thread's culture.
+                        command2.Parameters.AddWithValue("@savedkwh", kwhcarboneuro.KWH.ToString("0.0000000000", CultureInfo.InvariantCulture));
+                        command2.Parameters.AddWithValue("@savedcarbon", kwhcarboneuro.Carbon.ToString("0.0000000000", CultureInfo.InvariantCulture));
+                        command2.Parameters.AddWithValue("@savedeuro", kwhcarboneuro.Euro.ToString("0.0000000000", CultureInfo.InvariantCulture));
                         command2.Parameters.AddWithValue("@datum", datum);
                         command2.ExecuteNonQuery();
                     }
@@ -196,11 +195,10 @@ namespace ESSaverBase
                         command2.Parameters.AddWithValue("@datum", EssaverIniFile.FormatESSaverDatetime(DateTime.Now, nullifyTime));
                         command2.Parameters.AddWithValue("@numberofseconds", numberOfSeconds);
                         command2.Parameters.AddWithValue("@savekind", saveKind ?? string.Empty);
-                        // Amounts are inserted as ten-decimal strings formatted with the current
-                        // thread's culture.
-                        command2.Parameters.AddWithValue("@savedkwh", savedKWH.ToString("0.0000000000"));
-                        command2.Parameters.AddWithValue("@savedcarbon", savedCarbon.ToString("0.0000000000"));
-                        command2.Parameters.AddWithValue("@savedeuro", savedEuro.ToString("0.0000000000"));
+                        // Amounts are inserted as ten-decimal strings in the invariant culture.
+                        command2.Parameters.AddWithValue("@savedkwh", savedKWH.ToString("0.0000000000", CultureInfo.InvariantCulture));
+                        command2.Parameters.AddWithValue("@savedcarbon", savedCarbon.ToString("0.0000000000", CultureInfo.InvariantCulture));
+                        command2.Parameters.AddWithValue("@savedeuro", savedEuro.ToString("0.0000000000", CultureInfo.InvariantCulture));
                         command2.ExecuteNonQuery();
                     }
                     command2.Dispose();

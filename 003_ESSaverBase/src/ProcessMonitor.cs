@@ -193,6 +193,10 @@ namespace ESSaverBase
                     // the nearest second and throws once the span passes Int32.MaxValue seconds.
                     timeSpan = DateTime.Now - item.StartDate;
                     AddProcessUsageSQlite(item, System.Convert.ToInt32( timeSpan.TotalSeconds));
+                    // The saved totals are in the row now, so the next save adds only what comes after.
+                    item.KWHTotal = 0;
+                    item.CarbonTotal = 0;
+                    item.EuroTotal = 0;
                 }
             }
             catch (Exception e)
@@ -244,6 +248,7 @@ namespace ESSaverBase
                 System.Data.DataTable dt = new System.Data.DataTable();
 
                 ad.Fill(dt);
+                ad.Dispose();
 
                 if (dt.Rows.Count == 0)
                 {

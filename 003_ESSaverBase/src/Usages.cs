@@ -36,7 +36,7 @@ namespace ESSaverBase
         public double StandbyKillCarbonSaved = 0.0;
         public double TotalSavehardwarekwh = 0.0;
         public double TotalSaveprocessorkwh = 0.0;
-        public int TotalSaveusertijd = 0;
+        public double TotalSaveusertijd = 0;
 
         public DataSet datasetUsages;
         public double TotalUsageHardware = 0.0;
@@ -96,6 +96,9 @@ namespace ESSaverBase
                 Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
                 Thread.CurrentThread.CurrentUICulture = CultureInfo.InvariantCulture;
 
+                if (this.EssaverIniFile == null) {
+                    EssaverIniFile = ESSaverSingleton.Instance;
+                }
                 // The database sits in the folder of DatabaseLocation, always under the fixed file
                 // name essaver.sqlite.
                 String datastore = Path.Combine(Path.GetDirectoryName(EssaverIniFile.DatabaseLocation), "essaver.sqlite");
@@ -103,9 +106,6 @@ namespace ESSaverBase
                 // durability after a power loss for write speed.
                 myConnection.ConnectionString = "Data Source=" + datastore + ";New=True;Compress=True;Synchronous=Off";
                 myConnection.Open();
-                if (this.EssaverIniFile == null) {
-                    EssaverIniFile = ESSaverSingleton.Instance;
-                }
                 String cDate = EssaverIniFile.FormatESSaverDatetime(date, true);
 
                 var sql = string.Empty;
@@ -160,7 +160,7 @@ namespace ESSaverBase
                         tblget.Rows [0] ["totalsaveusers"].ToString().Length > 0) {
                         TotalSaveprocessorkwh = Convert.ToDouble (tblget.Rows [0] ["totalsaveprocesses"]);
                         TotalSavehardwarekwh = Convert.ToDouble (tblget.Rows [0] ["totalsavehardware"]);
-                        TotalSaveusertijd = Convert.ToInt32 (tblget.Rows [0] ["totalsaveusers"]);
+                        TotalSaveusertijd = Convert.ToDouble (tblget.Rows [0] ["totalsaveusers"]);
                         TotalUsageHardware = Convert.ToDouble (tblget.Rows [0] ["TotalUsageHardware"]);
                         TotalUsageProcess = Convert.ToDouble (tblget.Rows [0] ["TotalUsageProcess"]);
                         TotalUsageUsers = Convert.ToDouble (tblget.Rows [0] ["TotalUsageUsers"]);
@@ -248,7 +248,8 @@ namespace ESSaverBase
                 // are added onto the existing row, so repeated calls within one day accumulate
                 // rather than replace.
                 if (tblget.Rows [0] ["Aantal"].ToString() == "0") {
-                    // Amounts get eight decimals, so 0.5 becomes "0.50000000", while time values
+                    // Amounts get eight decimals in the invariant culture, so 0.5 becomes
+                    // "0.50000000" whatever the thread's culture, while time values
                     // and SaveSetting are rounded to whole numbers. UserName, Organisation and
                     // SaveSetting are written only here, so later calls for the same day keep
                     // their first values.
@@ -256,13 +257,13 @@ namespace ESSaverBase
                           "SaveUsers, MonitorTime, IdleTime, SavingsTime, SaveSetting, SentToWeb) " +
                           "Values(@userName, @organisation, @datum " +
                           ", '" +
-                          usageHardware.ToString("0.00000000", CultureInfo.CurrentCulture) + "', " +
-                          "'" + usageProcesses.ToString("0.00000000", CultureInfo.CurrentCulture) + "', " +
-                          "'" + usageUsers.ToString("0.00000000", CultureInfo.CurrentCulture) + "', " +
-                          "'" + saveHardware.ToString("0.00000000", CultureInfo.CurrentCulture) + "', " +
-                          "'" + saveProcesses.ToString("0.00000000", CultureInfo.CurrentCulture) + "', " +
-                          "'" + saveUsers.ToString("0.00000000", CultureInfo.CurrentCulture) + "', " + monitorTime.ToString("0", CultureInfo.CurrentCulture) + ", " +
-                          idleTime.ToString("0", CultureInfo.CurrentCulture) + ", " + savingsTime.ToString("0", CultureInfo.CurrentCulture) + ", " + SaveSetting.ToString("0", CultureInfo.CurrentCulture) + ", 0" +
+                          usageHardware.ToString("0.00000000", CultureInfo.InvariantCulture) + "', " +
+                          "'" + usageProcesses.ToString("0.00000000", CultureInfo.InvariantCulture) + "', " +
+                          "'" + usageUsers.ToString("0.00000000", CultureInfo.InvariantCulture) + "', " +
+                          "'" + saveHardware.ToString("0.00000000", CultureInfo.InvariantCulture) + "', " +
+                          "'" + saveProcesses.ToString("0.00000000", CultureInfo.InvariantCulture) + "', " +
+                          "'" + saveUsers.ToString("0.00000000", CultureInfo.InvariantCulture) + "', " + monitorTime.ToString("0", CultureInfo.InvariantCulture) + ", " +
+                          idleTime.ToString("0", CultureInfo.InvariantCulture) + ", " + savingsTime.ToString("0", CultureInfo.InvariantCulture) + ", " + SaveSetting.ToString("0", CultureInfo.InvariantCulture) + ", 0" +
                           ")";
 
                     var myCommand = new SQLiteCommand();
@@ -276,11 +277,11 @@ namespace ESSaverBase
                     myCommand.Dispose();
                 } else {
                     sql = "update tblUsages set UsageHardware = UsageHardware + '"
-                          + usageHardware.ToString("0.00000000", CultureInfo.CurrentCulture)
-                          + "' , UsageProcess = UsageProcess + '" + usageProcesses.ToString("0.00000000", CultureInfo.CurrentCulture) + "' , UsageUsers = UsageUsers + '" + usageUsers.ToString("0.00000000", CultureInfo.CurrentCulture)
-                          + "' , SaveHardware = SaveHardware + '" + saveHardware.ToString("0.00000000", CultureInfo.CurrentCulture) + "' , SaveProcesses = SaveProcesses + '" + saveProcesses.ToString("0.00000000", CultureInfo.CurrentCulture)
-                          + "' , SaveUsers = SaveUsers + '" + saveUsers.ToString("0.00000000", CultureInfo.CurrentCulture) + "', monitortime = monitortime + " + monitorTime.ToString("0", CultureInfo.CurrentCulture) + " , idletime = idletime + " +
-                          idleTime.ToString("0", CultureInfo.CurrentCulture) + " , savingstime = savingstime + " + savingsTime.ToString("0", CultureInfo.CurrentCulture) + " where datum = @datum ";
+                          + usageHardware.ToString("0.00000000", CultureInfo.InvariantCulture)
+                          + "' , UsageProcess = UsageProcess + '" + usageProcesses.ToString("0.00000000", CultureInfo.InvariantCulture) + "' , UsageUsers = UsageUsers + '" + usageUsers.ToString("0.00000000", CultureInfo.InvariantCulture)
+                          + "' , SaveHardware = SaveHardware + '" + saveHardware.ToString("0.00000000", CultureInfo.InvariantCulture) + "' , SaveProcesses = SaveProcesses + '" + saveProcesses.ToString("0.00000000", CultureInfo.InvariantCulture)
+                          + "' , SaveUsers = SaveUsers + '" + saveUsers.ToString("0.00000000", CultureInfo.InvariantCulture) + "', monitortime = monitortime + " + monitorTime.ToString("0", CultureInfo.InvariantCulture) + " , idletime = idletime + " +
+                          idleTime.ToString("0", CultureInfo.InvariantCulture) + " , savingstime = savingstime + " + savingsTime.ToString("0", CultureInfo.InvariantCulture) + " where datum = @datum ";
 
                     var myCommand = new SQLiteCommand();
                     myCommand = myConnection.CreateCommand();

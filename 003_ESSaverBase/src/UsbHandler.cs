@@ -111,6 +111,7 @@ namespace ESSaverBase
             // GetValue returns null when DeviceDesc is absent. A missing key leaves registry null,
             // and then this line throws.
             string itemValue = (string) registry.GetValue("DeviceDesc");
+            registry.Close();
             return itemValue;
         }
 

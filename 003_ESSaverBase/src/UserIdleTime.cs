@@ -23,7 +23,7 @@ namespace ESSaverBase
         /// </summary>
         /// <param name="plii"></param>
         /// <returns></returns>
-        [DllImport("User32.dll", SetLastError = false)]
+        [DllImport("User32.dll", SetLastError = true)]
         private static extern bool GetLastInputInfo(ref LASTINPUTINFO plii);
 
         [DllImport("User32.dll", SetLastError = false)]
@@ -109,7 +109,7 @@ namespace ESSaverBase
             lastInputInfo.cbSize = (uint) Marshal.SizeOf (lastInputInfo);
 
             if (!GetLastInputInfo (ref lastInputInfo)) {
-                throw new Exception (GetLastError().ToString());
+                throw new Exception (Marshal.GetLastWin32Error().ToString());
             }
             return lastInputInfo.dwTime;
         }
@@ -133,11 +133,11 @@ namespace ESSaverBase
                     TotaalIdle += 1; //Total number of idle time is one second more
 
                     // Each minute setting is multiplied by 60 before comparing, so a Threshold of
-                    // 5 is compared against 300 seconds.
-                    if (((ess.PowerDownDisplayTime*60) > AantalSecondenSindsLaatsteInteractie) ||
-                        ((ess.Threshold * 60) > AantalSecondenSindsLaatsteInteractie) ||
-                        ((ess.PowerDownHDTime * 60) > AantalSecondenSindsLaatsteInteractie) ||
-                        ((ess.PowerDownHDTime * 60) > AantalSecondenSindsLaatsteInteractie)) {
+                    // 5 is compared against 300 seconds. Savings time counts once one of them is passed.
+                    if (((ess.PowerDownDisplayTime*60) < AantalSecondenSindsLaatsteInteractie) ||
+                        ((ess.Threshold * 60) < AantalSecondenSindsLaatsteInteractie) ||
+                        ((ess.PowerDownHDTime * 60) < AantalSecondenSindsLaatsteInteractie) ||
+                        ((ess.PowerDownUSBTime * 60) < AantalSecondenSindsLaatsteInteractie)) {
                         SavingsTime++;
                     }
                 }

@@ -66,12 +66,16 @@ namespace ESSaverBase
             for (int i = 0; i < activeApplications.ApplicationList.Count; i++) 
             {
                 // The test is strictly greater, so an application idle for exactly the threshold
-                // is left alone. The counter grows once per call for every application over the
-                // threshold.
+                // is left alone. The counter grows once for each application that passes the
+                // threshold, and again only after it has had the focus since.
                 if ((DateTime.Now - activeApplications.ApplicationList[i].TimeOfLastFocus).TotalSeconds > Threshold) 
                 {
                     activeApplications.SuspendProcess (activeApplications.ApplicationList[i].Pid);
-                    NumberOfSuspendedPrograms++;
+                    if (activeApplications.ApplicationList[i].SuspendTime < activeApplications.ApplicationList[i].TimeOfLastFocus)
+                    {
+                        activeApplications.ApplicationList[i].SuspendTime = DateTime.Now;
+                        NumberOfSuspendedPrograms++;
+                    }
                 }
             }            
         }

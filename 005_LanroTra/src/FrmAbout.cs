@@ -299,7 +299,7 @@ namespace LanroTra
             lblCompany.Text = ai.AssemblyCompany;
             TextBoxDescription.Text = ai.AssemblyDescription;
             lblCopyright.Text = ai.AssemblyCopyright;
-            lblProductname.Text = Application.ExecutablePath;
+            lblProductname.Text = ai.AssemblyProduct;
             lblVersion.Text = ai.AssemblyVersion;
             // The build date comes from the running executable's PE header, not from this
             // assembly's. The "f" format gives the long date and short time in the current

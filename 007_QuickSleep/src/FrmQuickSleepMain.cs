@@ -445,16 +445,20 @@ namespace QuickSleep
 						
 						Cursor = Cursors.Default;
 					}
-					catch (Exception)
+					catch (Exception ex)
 					{
+						ErrorLogger.ErrorLogger logger = new ErrorLogger.ErrorLogger();
+						logger.WriteToErrorLog(ex.Message, ex.StackTrace, ex.InnerException + "OnLoad start monitoring");
 					}
 
 					Cursor = Cursors.Default;
 				}
 				base.OnLoad(e);
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				ErrorLogger.ErrorLogger logger = new ErrorLogger.ErrorLogger();
+				logger.WriteToErrorLog(ex.Message, ex.StackTrace, ex.InnerException + "OnLoad");
 			}
 		}
 
@@ -829,6 +833,13 @@ namespace QuickSleep
 					essaverreportfields.KWHHardwareSaved, essaverreportfields.KWHProcessSaved, essaverreportfields.KWHUserIdleSaved,
 					essaverreportfields.MonitorTime, essaverreportfields.IdleTime, essaverreportfields.SavingsTime, essaverreportfields.SaveSetting);
 				processmonitor.SaveProcessUsages();
+				// AddUsage adds to the day's row, so the next save books only what comes after this one.
+				StartDateTime = DateTime.Now;
+				useridletime.TotaalIdle = 0;
+				useridletime.SavingsTime = 0;
+				processmonitor.TotalkWhUsage = 0;
+				userprocessmonitor.activeApplications.TotalSuspendedSeconds = 0;
+				processmonitor.TotalkWhSavedUserProcesses = 0;
 				if (essaversingleton == null)
 				{
 					essaversingleton = ESSaverSingleton.Instance;

@@ -2,7 +2,8 @@
  * STAND-IN for Windows' user32.dll and kernel32.dll under Mono on Linux. The dllmap entries in
  * QuickSleep's App.config send the program's DllImports here. It exports only the functions that
  * QuickSleep calls, done on X11 (the display in DISPLAY) and Linux:
- *  - windows are X top-level windows, their handles the X window ids;
+ *  - windows are X top-level windows, their handles the X window ids, their processes the X
+ *    server's clients (the thread id given back is the window id, which no caller uses);
  *  - the last input time comes from the X screen saver extension, on the millisecond clock that
  *    Mono's Environment.TickCount uses;
  *  - SC_MONITORPOWER switches the X screen saver on (monitor off) and off (monitor on);
@@ -13,6 +14,7 @@
 #include <X11/Xutil.h>
 #include <X11/extensions/scrnsaver.h>
 #include <X11/extensions/XInput2.h>
+#include <X11/extensions/XRes.h>
 #include <ctype.h>
 #include <errno.h>
 #include <pthread.h>
@@ -154,6 +156,23 @@ int EnumWindows(WNDENUMPROC callback, int lparam)
         ;
     if (windows) XFree(windows);
     return d != NULL;
+}
+
+/* The process that owns a window, as the X server knows its client (X-Resource extension). */
+int GetWindowThreadProcessId(int hwnd, int *process_id)
+{
+    XResClientIdSpec spec = { (XID)hwnd, XRES_CLIENT_ID_PID_MASK };
+    XResClientIdValue *ids = NULL;
+    long count = 0, i;
+    Display *d = lock_display();
+    *process_id = 0;
+    if (d && XResQueryClientIds(d, 1, &spec, &count, &ids) == Success) {
+        for (i = 0; i < count; i++)
+            if (XResGetClientIdType(&ids[i]) == XRES_CLIENT_ID_PID) *process_id = XResGetClientPid(&ids[i]);
+        XResClientIdsDestroy(count, ids);
+    }
+    unlock_display();
+    return *process_id > 0 ? hwnd : 0;
 }
 
 int GetWindowLongA(int hwnd, int index)

@@ -60,8 +60,12 @@ namespace QuickSleep.Tests
         {
             UserIdleTime idle = UserIdleTime.Instance;
             MovePointer();
+            idle.UserWasIdle = false;
+            int savingsTime = idle.SavingsTime;
             Thread.Sleep(3500);
             Assert.True(idle.AantalSecondenSindsLaatsteInteractie >= 2);
+            // Idle seconds below every threshold are no savings time.
+            Assert.Equal(savingsTime, idle.SavingsTime);
             MovePointer();
             Assert.True(UserIdleTime.GetIdleTime() < 1000);
             Thread.Sleep(1500);
@@ -107,8 +111,20 @@ namespace QuickSleep.Tests
             using (Form focused = ShowWindow("QuickSleep test window"))
             {
                 Tray.Call(form, "timerproces_Elapsed");
+                ActiveApplications applications = form.userprocessmonitor.activeApplications;
+                ActiveApplication unfocused = applications.ApplicationList.Single(application => application.ApplicationName == title);
                 // The window without the focus is marked suspended.
-                Assert.Equal(ApplicationStatus.Suspended, form.userprocessmonitor.activeApplications.ApplicationList.Single(application => application.ApplicationName == title).Status);
+                Assert.Equal(ApplicationStatus.Suspended, unfocused.Status);
+                // A title that names no process is kept with the process of its window.
+                Assert.Equal(Process.GetCurrentProcess().Id, applications.ApplicationList.Single(application => application.ApplicationName == "QuickSleep test window").Pid);
+
+                // Unfocused for an hour, past the threshold: two passes add the hour once and count the application once.
+                unfocused.TimeOfLastFocus = DateTime.Now.AddHours(-1);
+                int seconds = applications.TotalSuspendedSeconds, programs = form.userprocessmonitor.NumberOfSuspendedPrograms;
+                Tray.Call(form, "timerproces_Elapsed");
+                Tray.Call(form, "timerproces_Elapsed");
+                Assert.InRange(applications.TotalSuspendedSeconds - seconds, 3599, 3605);
+                Assert.Equal(programs + 1, form.userprocessmonitor.NumberOfSuspendedPrograms);
             }
         }
 

@@ -25,8 +25,12 @@ namespace QuickSleep.Tests
         {
             Db.Scalar("delete from tblUsages");
             Usages usages = Usages.Instance;
-            usages.AddUsage(0.5, 0.25, 0, 0.5, 1, 0, 100, 10, 5, 0);
-            usages.AddUsage(0.25, 0.25, 0, 0.5, 1, 0, 50, 10, 5, 0);
+            // The amounts are booked as numbers under a decimal-comma culture too.
+            Db.WithDecimalComma(() =>
+            {
+                usages.AddUsage(0.5, 0.25, 0, 0.5, 1, 0, 100, 10, 5, 0);
+                usages.AddUsage(0.25, 0.25, 0, 0.5, 1, 0, 50, 10, 5, 0);
+            });
             UsagesStruct today = usages.GetTodaysUsage();
             Assert.Equal(150, today.MonitorTime);
             Assert.Equal(0.75, today.UsageHardware, 6);
@@ -50,7 +54,7 @@ namespace QuickSleep.Tests
         public void OccurrenceIsInsertedOnceAndThenAddedTo()
         {
             Db.Scalar("delete from tblOccuranceLog");
-            OccuranceLog.Instance.FindAddUpdateOccuranceSQlite("Test save", 600, 0.5, 0.2, 0.1, true);
+            Db.WithDecimalComma(() => OccuranceLog.Instance.FindAddUpdateOccuranceSQlite("Test save", 600, 0.5, 0.2, 0.1, true));
             OccuranceLog.Instance.FindAddUpdateOccuranceSQlite("Test save", 300, 0.25, 0.1, 0.05, true);
             Assert.Equal(1, Db.Count("select count(*) from tblOccuranceLog"));
             Assert.Equal(900, Db.Count("select NumberOfSeconds from tblOccuranceLog where SaveKind = 'Test save'"));
@@ -64,10 +68,13 @@ namespace QuickSleep.Tests
             ArrayList processes = monitor.ProcessList;
             try
             {
-                monitor.ProcessList = new ArrayList { new WMIProcessData { ProcessName = "quicksleep-test.exe", KWHTotal = 0.5, Memory = 2048, StartDate = DateTime.Now } };
+                WMIProcessData process = new WMIProcessData { ProcessName = "quicksleep-test.exe", KWHTotal = 0.5, Memory = 2048, StartDate = DateTime.Now };
+                monitor.ProcessList = new ArrayList { process };
                 monitor.SaveProcessUsages();
+                // A second save adds only the energy counted since the first.
+                process.KWHTotal += 0.25;
                 monitor.SaveProcessUsages();
-                Assert.Equal(1.0, Convert.ToDouble(Db.Scalar("select KWHTotal from tblProcessUsages where ProcessName = 'quicksleep-test.exe'")), 6);
+                Assert.Equal(0.75, Convert.ToDouble(Db.Scalar("select KWHTotal from tblProcessUsages where ProcessName = 'quicksleep-test.exe'")), 6);
             }
             finally
             {
@@ -88,6 +95,11 @@ namespace QuickSleep.Tests
                 Assert.Equal(1, new KillProcess().Kill());
                 Assert.True(process.WaitForExit(5000));
             }
+            using (Process process = Process.Start(new ProcessStartInfo(program, "30") { UseShellExecute = false }))
+            {
+                Assert.Equal(1, new KillProcess().CalculateProcessSavings(0));
+                Assert.True(process.WaitForExit(5000));
+            }
         }
 
         [Fact]
@@ -101,10 +113,12 @@ namespace QuickSleep.Tests
             Assert.Equal(0, Db.Count("select count(*) from tblProcessUsagesPUE where ProcessName = 'unmonitored.exe'"));
 
             pue.AddProcessUsagesToEventLog(new WMIProcessData { ProcessName = "quicksleep-pue.exe", PercentProcessorTime = 5 });
-            pue.SaveDailyUsages(new ESSaverReportFields { UserName = "tester", KWH = 0.5 }, string.Empty);
+            // The event log outlives a run, so this run's entry has a user name of its own.
+            string user = "tester" + DateTime.Now.Ticks;
+            pue.SaveDailyUsages(new ESSaverReportFields { UserName = user, KWH = 0.5, KWHHardwareSaved = 0.25 }, string.Empty);
             string[] entries = new EventLog("ESSaver").Entries.Cast<EventLogEntry>().Select(entry => entry.Message).ToArray();
             Assert.Contains(entries, message => message.StartsWith("ESSaverData:") && message.Contains("|quicksleep-pue.exe|"));
-            Assert.Contains(entries, message => message.StartsWith("DailyUsage|tester|") && message.Contains("|0.500000000|"));
+            Assert.Contains(entries, message => message.StartsWith("DailyUsage|" + user + "|") && message.Contains("|0.500000000|") && message.Contains("|0.250000000|"));
         }
 
         [Fact]
@@ -123,6 +137,18 @@ namespace QuickSleep.Tests
                 Assert.Equal(65, energy.CpuDictionary[40], 6);
                 Assert.Equal(15, energy.MemoryDictionary[40], 6);
                 Assert.Equal(8, energy.FindWattUsage(0, 40, 0, 0, 0).GraphicsWatt, 6);
+            }
+            finally
+            {
+                RegistryReader.SetStringRegistryValue("CHARACTERIZATION", "CPUTYPE", cpuType);
+            }
+            // With no CPU type stored, a CPU of the table is loaded.
+            RegistryReader.SetStringRegistryValue("CHARACTERIZATION", "CPUTYPE", string.Empty);
+            try
+            {
+                EnergyCharacterization.Instance.CpuDictionary.Clear();
+                EnergyCharacterization.Instance.LoadCharacterisation();
+                Assert.NotEmpty(EnergyCharacterization.Instance.CpuDictionary);
             }
             finally
             {
@@ -173,7 +199,7 @@ namespace QuickSleep.Tests
             ini.IniWriteValue("TEST", "Flag", true);
             ini.IniWriteValue("TEST", "Text", "value");
             Assert.True(ini.IniReadValue("TEST", "Flag", false));
-            Assert.False(ini.IniReadValue("TEST", "Missing", true));
+            Assert.True(ini.IniReadValue("TEST", "Missing", true));
             Assert.Equal("value", ini.IniReadValue("TEST", "Text", "default"));
             Assert.Equal("default", RegistryReader.GetStringRegistryValue("TEST", "Missing", "default"));
         }
@@ -196,15 +222,14 @@ namespace QuickSleep.Tests
         [Fact]
         public void AutostartWritesItsRunEntryOnce()
         {
-            RegistryKey run = Registry.LocalMachine.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run");
             RegistryReader.SetStringRegistryValue("CONFIGURATION", "Autostartmonitor", "0");
-            run.DeleteValue("ESSaverPUE", false);
+            Util.UnSetAutoStart("ESSaverPUE");
             new Autostart().SetAutoStart("Quicksleep");
-            Assert.NotNull(run.GetValue("ESSaverPUE"));
+            Assert.NotNull(Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run").GetValue("ESSaverPUE"));
             Assert.Equal("1", RegistryReader.GetStringRegistryValue("CONFIGURATION", "Autostartmonitor", "0"));
-            run.DeleteValue("ESSaverPUE");
+            Util.UnSetAutoStart("ESSaverPUE");
             new Autostart().SetAutoStart("Quicksleep");
-            Assert.Null(run.GetValue("ESSaverPUE"));
+            Assert.Null(Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run").GetValue("ESSaverPUE"));
         }
 
         [Fact]

@@ -79,6 +79,8 @@ namespace QuickSleep.Tests
             Tray.Call(form, "timeruserprocesses_Elapsed");
             double before = Usages.Instance.GetTodaysUsage().UsageProcess;
             form.processmonitor.TotalkWhUsage = 0.25;
+            // A summary saves first; the exit then books only what came after it.
+            Tray.Call(form, "OnClickSaveSummary");
             Tray.Call(form, "OnApplicationExit");
             Assert.Equal(before + 0.25, Usages.Instance.GetTodaysUsage().UsageProcess, 6);
             Assert.True(Db.Count("select count(*) from tblProcessUsages") > 0);
@@ -95,8 +97,9 @@ namespace QuickSleep.Tests
             handler.OnSessionSwitch(null, new SessionSwitchEventArgs(SessionSwitchReason.SessionLock));
             Assert.Equal(0, Db.Count(string.Format(locked, "NumberOfSeconds")));
             Thread.Sleep(2100);
-            handler.OnSessionSwitch(null, new SessionSwitchEventArgs(SessionSwitchReason.SessionUnlock));
+            Db.WithDecimalComma(() => handler.OnSessionSwitch(null, new SessionSwitchEventArgs(SessionSwitchReason.SessionUnlock)));
             Assert.True(Db.Count(string.Format(locked, "NumberOfSeconds")) >= 2);
+            Assert.Equal("real", Db.Scalar(string.Format(locked, "typeof(SavedKWH)")));
             Assert.True(Convert.ToDouble(Db.Scalar(string.Format(locked, "SavedKWH"))) > 0);
         }
 
@@ -107,6 +110,7 @@ namespace QuickSleep.Tests
             {
                 Assert.Equal(typeof(FrmQuickSleepMain).Assembly.GetName().Version.ToString(), Tray.Text(about, "lblVersion"));
                 Assert.Equal("QuickSleep", Tray.Text(about, "lblCompany"));
+                Assert.Equal("QuickSleep", Tray.Text(about, "lblProductname"));
                 Assert.StartsWith("Tray monitor", Tray.Text(about, "TextBoxDescription"));
             }
         }

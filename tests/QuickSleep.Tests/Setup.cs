@@ -63,5 +63,23 @@ namespace QuickSleep.Tests
         {
             return Convert.ToInt64(Scalar(sql, values));
         }
+
+        /// <summary>
+        /// Runs the calls under a culture that writes a decimal comma, as the Language setting can
+        /// set on the program's threads.
+        /// </summary>
+        public static void WithDecimalComma(Action calls)
+        {
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("nl-NL");
+            try
+            {
+                calls();
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
     }
 }
