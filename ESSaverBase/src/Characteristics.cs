@@ -25,8 +25,7 @@ namespace ESSaverBase
         /// </summary>
         public bool InitCPUCharacteristics()
         {
-            var result = false;
-            return result;
+            return false;
         }
 
         /// <summary>
@@ -45,8 +44,7 @@ namespace ESSaverBase
                 myConnection.ConnectionString = "Data Source=" + datastore + ";New=True;Compress=True;Synchronous=Off";
                 myConnection.Open();
 
-                var myCommand = new SQLiteCommand();
-                myCommand = myConnection.CreateCommand();
+                var myCommand = myConnection.CreateCommand();
                 myCommand.CommandText = "select count(*) from tblCharacteristics where CPUName = @cpuName ";
                 myCommand.CommandType = CommandType.Text;
                 myCommand.Parameters.AddWithValue ("@cpuName", cpuName.Trim());
@@ -93,8 +91,7 @@ namespace ESSaverBase
                     // transaction wraps the loop.
                     var dataSet  = dataSets.Split ('|');
                     sqL = "insert into tblCharacteristics(cpuname, cpuwatt, cpuusage, watt) Values(@cpuname, @cpuwatt, @cpuusage, @watt )";
-                    var myCommand = new SQLiteCommand();
-                    myCommand = myConnection.CreateCommand();
+                    var myCommand = myConnection.CreateCommand();
                     myCommand.CommandText = sqL;
                     myCommand.CommandType = CommandType.Text;
                     // Every row gets the trimmed CPU name, matching the trimmed lookup in
@@ -136,8 +133,7 @@ namespace ESSaverBase
                 myConnection.ConnectionString = "Data Source=" + datastore + ";New=True;Compress=True;Synchronous=Off";
                 myConnection.Open();
                 var sqL = "delete from tblCharacteristics where cpuname = @cpuname";
-                var myCommand = new SQLiteCommand();
-                myCommand = myConnection.CreateCommand();
+                var myCommand = myConnection.CreateCommand();
                 myCommand.CommandText = sqL;
                 myCommand.CommandType = CommandType.Text;
                 myCommand.Parameters.AddWithValue ("@cpuname", cpuname ?? string.Empty);

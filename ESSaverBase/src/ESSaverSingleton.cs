@@ -177,8 +177,7 @@ namespace ESSaverBase
 
         public string GetCommonUserDataPath()
         {
-            string desktoppath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-            return desktoppath;
+            return Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
         }
 
         public void ReloadIniValues()

@@ -63,7 +63,6 @@ namespace ESSaverBase
 
         private void GetActiveWindow()
         {
-            StringBuilder sb = new StringBuilder(256);
             Handle = GetForegroundWindow();
         }
 

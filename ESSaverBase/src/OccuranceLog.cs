@@ -97,8 +97,7 @@ namespace ESSaverBase
                     KWHCarbonEuro kwhcarboneuro = essaverFunctions.CalculateSavings(ts.TotalSeconds,
                                                   essaverIniFile.PowerPC + essaverIniFile.PowerPCMonitor);
 
-                    SQLiteCommand command2 = new SQLiteCommand();
-                    command2 = conn.CreateCommand() as SQLiteCommand;
+                    SQLiteCommand command2 = conn.CreateCommand();
 
                     // The value is rounded to the nearest second, with ties going to even, so
                     // 1800.5 becomes 1800.
@@ -183,8 +182,7 @@ namespace ESSaverBase
                 {
                     const string cmd = "insert into tblOccurancelog(UserName, Organisation, Datum, NumberOfSeconds, SaveKind, SavedKWH, SavedCarbon, SavedEuro) Values(@username, @organisation, @datum, @numberofseconds, @savekind, @savedkwh, @savedcarbon, @savedeuro)";
 
-                    SQLiteCommand command2 = new SQLiteCommand();
-                    command2 = conn.CreateCommand() as SQLiteCommand;
+                    SQLiteCommand command2 = conn.CreateCommand();
 
                     if (command2 != null)
                     {
@@ -206,8 +204,7 @@ namespace ESSaverBase
                 else
                 {
                     // using parameters because of culture name mix up between datetime and floats.
-                    SQLiteCommand command2 = new SQLiteCommand();
-                    command2 = conn.CreateCommand() as SQLiteCommand;
+                    SQLiteCommand command2 = conn.CreateCommand();
                     string datum = EssaverIniFile.FormatESSaverDatetime(DateTime.Now, nullifyTime);
                     // This adds to the stored values. A row at 600 seconds plus a call with 300
                     // ends at 900.

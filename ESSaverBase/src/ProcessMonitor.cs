@@ -121,7 +121,7 @@ namespace ESSaverBase
             {
 
 
-                System.Collections.ArrayList newProcessList = new System.Collections.ArrayList();
+                System.Collections.ArrayList newProcessList;
                 wpc.GetUsages(out newProcessList);
 
 
@@ -255,10 +255,7 @@ namespace ESSaverBase
                     //if the process does not exist insert a new process
                     string query2 = "insert into tblProcessUsages(UserName, Organisation, FirstDatum, ProcessName, Memory, KWHTotal, CarbonTotal, EuroTotal, CPUCurrent, lastdatum) Values(@userName, @organisation, @firstDatum, @processName, @memory, @kwhTotal, @carbonTotal, @euroTotal, @cpuCurrent, @lastDatum)";
 
-                    SQLiteCommand comm = null;               
-                    comm = new SQLiteCommand();
-
-                    comm = myConnection.CreateCommand();
+                    SQLiteCommand comm = myConnection.CreateCommand();
 
                     comm.CommandText = query2;
                     comm.CommandType =  System.Data.CommandType.Text;
@@ -282,10 +279,7 @@ namespace ESSaverBase
                     //if the process exists, add the time
                     string query2 = "update tblProcessUsages set KWHTotal = KWHTotal + @kwhTotal , CarbonTotal = CarbonTotal + @carbonTotal , EuroTotal = EuroTotal + @euroTotal, Memory = @memory, CPUCurrent = @cpuCurrent, LastDatum = @lastDatum where ProcessName = @processName ";
 
-                      SQLiteCommand comm2 = null;                
-                                       comm2 = new SQLiteCommand();
-                   
-                comm2 = myConnection.CreateCommand();
+                SQLiteCommand comm2 = myConnection.CreateCommand();
               
                 comm2.CommandText = query2;
                 comm2.CommandType =  System.Data.CommandType.Text;

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using System.Globalization;
 using System.Data.SQLite;
 using System.Data;
@@ -108,13 +107,10 @@ namespace ESSaverBase
                 myConnection.Open();
                 String cDate = EssaverIniFile.FormatESSaverDatetime(date, true);
 
-                var sql = string.Empty;
-
-                sql = " update tblusages set senttoweb = 1 where datum = @datum ";
+                var sql = " update tblusages set senttoweb = 1 where datum = @datum ";
 
 
-                var myCommand = new SQLiteCommand();
-                myCommand = myConnection.CreateCommand();
+                var myCommand = myConnection.CreateCommand();
                 myCommand.CommandText = sql;
                 myCommand.CommandType = CommandType.Text;
                 myCommand.Parameters.AddWithValue("@datum", cDate);
@@ -172,9 +168,9 @@ namespace ESSaverBase
                         // Only magnitudes are stored, formatted in invariant culture so the
                         // separator is always '.'. For example, -1.23456 kWh is written as
                         // "1.2346".
-                        EssaverIniFile.IniWriteValue ("Totals", "KWHTOTAL", Math.Abs (totals.KWH).ToString ("0.0000", CultureInfo.InvariantCulture));
-                        EssaverIniFile.IniWriteValue ("Totals", "CARBONTOTAL", Math.Abs (totals.Carbon).ToString ("0.00", CultureInfo.InvariantCulture));
-                        EssaverIniFile.IniWriteValue ("Totals", "EUROTOTAL", Math.Abs (totals.Euro).ToString ("0.00", CultureInfo.InvariantCulture));
+                        EssaverIniFile.IniWriteValue (ESSaverSingleton.REGSECTION_TOTALS, ESSaverSingleton.REGVALUE_KWH, Math.Abs (totals.KWH).ToString ("0.0000", CultureInfo.InvariantCulture));
+                        EssaverIniFile.IniWriteValue (ESSaverSingleton.REGSECTION_TOTALS, ESSaverSingleton.REGVALUE_CARBON, Math.Abs (totals.Carbon).ToString ("0.00", CultureInfo.InvariantCulture));
+                        EssaverIniFile.IniWriteValue (ESSaverSingleton.REGSECTION_TOTALS, ESSaverSingleton.REGVALUE_EURO, Math.Abs (totals.Euro).ToString ("0.00", CultureInfo.InvariantCulture));
                     } else {
                         // Only the in-memory fields reset. The totals already in the settings
                         // store are left as they were.
@@ -217,9 +213,6 @@ namespace ESSaverBase
             // day has none yet.
             var myConnection = new SQLiteConnection();
             try {
-                String strAssemblyName =
-                    Assembly.GetAssembly (GetType()).GetName().Name.ToString();
-
                 // Be sure we are in the second day and not in yesterday
                 //Current date 30-1-2010 but in the new day it becomes 31-1-2010
                 //So in the new day is mistakenly saved.
@@ -266,8 +259,7 @@ namespace ESSaverBase
                           idleTime.ToString("0", CultureInfo.InvariantCulture) + ", " + savingsTime.ToString("0", CultureInfo.InvariantCulture) + ", " + SaveSetting.ToString("0", CultureInfo.InvariantCulture) + ", 0" +
                           ")";
 
-                    var myCommand = new SQLiteCommand();
-                    myCommand = myConnection.CreateCommand();
+                    var myCommand = myConnection.CreateCommand();
                     myCommand.CommandText = sql;
                     myCommand.CommandType = CommandType.Text;
                     myCommand.Parameters.AddWithValue("@userName", EssaverIniFile.UserName ?? string.Empty);
@@ -283,8 +275,7 @@ namespace ESSaverBase
                           + "' , SaveUsers = SaveUsers + '" + saveUsers.ToString("0.00000000", CultureInfo.InvariantCulture) + "', monitortime = monitortime + " + monitorTime.ToString("0", CultureInfo.InvariantCulture) + " , idletime = idletime + " +
                           idleTime.ToString("0", CultureInfo.InvariantCulture) + " , savingstime = savingstime + " + savingsTime.ToString("0", CultureInfo.InvariantCulture) + " where datum = @datum ";
 
-                    var myCommand = new SQLiteCommand();
-                    myCommand = myConnection.CreateCommand();
+                    var myCommand = myConnection.CreateCommand();
                     myCommand.CommandText = sql;
                     myCommand.CommandType = CommandType.Text;
                     myCommand.Parameters.AddWithValue("@datum", cDate);
@@ -370,8 +361,8 @@ namespace ESSaverBase
                 KiloWattUsage = (watts / 1000.0) * (numberofseconds / (60.0 * 60));
                 // CarbonPerKwh is scaled by 0.001. With a value of 500, the 0.075 kWh above gives
                 // 0.0375.
-                CarbonUsage = KiloWattUsage * Convert.ToDouble(EssaverIniFile.CarbonPerKwh * 0.001);
-                EuroUsage = KiloWattUsage * Convert.ToDouble(EssaverIniFile.EuroPerKwh, CultureInfo.InvariantCulture);
+                CarbonUsage = KiloWattUsage * (EssaverIniFile.CarbonPerKwh * 0.001);
+                EuroUsage = KiloWattUsage * EssaverIniFile.EuroPerKwh;
             } catch (Exception ex) {
                 var logger = new ErrorLogger.ErrorLogger ();
                 logger.WriteToErrorLog (ex.Message, ex.StackTrace, ex.InnerException + "Calculate usages");

@@ -151,7 +151,7 @@ namespace ESSaverBase
                         deviceName =  Marshal.PtrToStringAnsi(pData);                        
                         deviceData = new DeviceInfo();
                         deviceData.deviceName =  Marshal.PtrToStringAnsi(pData);
-                        deviceData.deviceHandle=(IntPtr)rid.hDevice;
+                        deviceData.deviceHandle=rid.hDevice;
                         deviceData.deviceType=GetDeviceType(rid.dwType);
                         // Exceptions from the registry lookup are not caught here; they reach the
                         // caller of getNumOfDevices.

@@ -43,8 +43,8 @@ namespace ESSaverInfo
             try
             {
                 ESSaverSingleton settings = ESSaverSingleton.Instance;
-                result.Carbon = kwh * Convert.ToDouble(settings.CarbonPerKwh * 0.001);
-                result.Euro = kwh * Convert.ToDouble(settings.EuroPerKwh, CultureInfo.InvariantCulture);
+                result.Carbon = kwh * (settings.CarbonPerKwh * 0.001);
+                result.Euro = kwh * settings.EuroPerKwh;
             }
             catch (Exception ex)
             {

@@ -22,7 +22,7 @@ namespace ESSaverProcess
                 string pathname = GetESSaverDirectory();
                 try
                 {
-                    Util.SetAutoStart("ESSaverPUE", @pathname + applicationName);
+                    Util.SetAutoStart("ESSaverPUE", pathname + applicationName);
                     RegistryReader.SetStringRegistryValue("CONFIGURATION", "Autostartmonitor", "1");
                 }
                 catch (Exception ex)

@@ -58,7 +58,7 @@ namespace ESSaverProcess
                     int ix = list.FindIndex(entry => entry.Split(new Char[] { ';' })[0] == newcpu);
                     if (ix > -1)
                     {
-                        string result = list[ix].ToString();
+                        string result = list[ix];
                         String[] data = result.Split(new Char[] { ';' });
                         // A score above 32767 does not fit Convert.ToInt16; it throws and falls
                         // back to 2900.

@@ -40,12 +40,6 @@ namespace ESSaverProcess
         private EnergyCharacterization()
         {
             DatabaseLocation = IniReadValue("FILELOCATIONS", "DatabaseLocation", string.Empty, false);
-
-            //****** WAS GEBRUIKT VOOR DE BENCHMARKING *******
-            System.Reflection.Assembly resources = System.Reflection.Assembly.GetExecutingAssembly();
-            System.IO.Stream InputStream;
-            // Retrieve a *.csv text file as a stream
-            InputStream = resources.GetManifestResourceStream("Benchmarks.csv");
         }
 
 
@@ -193,8 +187,7 @@ namespace ESSaverProcess
                     sqlcon.Open();
                     string s = string.Empty;
 
-                    var sqlcmd = new SQLiteCommand();
-                    sqlcmd = sqlcon.CreateCommand();
+                    var sqlcmd = sqlcon.CreateCommand();
                     sqlcmd.CommandText = @"select count(*) from tblCharacteristics order by cpuusage";
                     sqlcmd.CommandType = CommandType.Text;
 

@@ -157,8 +157,7 @@ namespace ESSaverProcess
 
                 foreach (HardwareInfoItem info in HardwareInfoList)
                 {
-                    SQLiteCommand myCmd = new SQLiteCommand();
-                    myCmd = cnn.CreateCommand();
+                    SQLiteCommand myCmd = cnn.CreateCommand();
 
                     string updateString = "insert into tblHardwareInfo(Category, Name, Value) " +
                                         "values(@Category, @NameDesc, @ValueDesc) ";
@@ -198,8 +197,7 @@ namespace ESSaverProcess
                 cnn.ConnectionString = "Data Source=" + fileName + ";New=True;Compress=True;Synchronous=Off";
                 cnn.Open();
 
-                SQLiteCommand myCmd = new SQLiteCommand();
-                myCmd = cnn.CreateCommand();
+                SQLiteCommand myCmd = cnn.CreateCommand();
 
                 string deleteString = "delete from tblHardwareInfo";
                 
@@ -237,11 +235,9 @@ namespace ESSaverProcess
                 HardwareInfoItem hardwareItem;
                 string[] sValue;
                 string sTmp;
-                string s;
 
                 ushort[] ushValue;
                 string ushTmp;
-                ushort ush;
 
                 foreach (ManagementObject o in objInfo.Get())
                 {
@@ -274,9 +270,8 @@ namespace ESSaverProcess
                                 case "System.String[]":
                                     sValue = (string[])p.Value;
                                     sTmp = "";
-                                    foreach (string sTmp_loopVariable in sValue)
+                                    foreach (string s in sValue)
                                     {
-                                        s = sTmp_loopVariable;
                                         sTmp += s + " ";
                                     }
                                     hardwareItem.Value = sTmp;
@@ -285,9 +280,8 @@ namespace ESSaverProcess
                                 case "System.UInt16[]":
                                     ushValue = (ushort[])p.Value;
                                     ushTmp = "";
-                                    foreach (ushort ushTmp_loopVariable in ushValue)
+                                    foreach (ushort ush in ushValue)
                                     {
-                                        ush = ushTmp_loopVariable;
                                         ushTmp += ush.ToString() + " ";
                                     }
                                     hardwareItem.Value = ushTmp;

@@ -228,8 +228,7 @@ namespace ESSaverProcess
                     sqlcon.ConnectionString = "Data Source=" + pathName + ";New=True;Compress=True;Synchronous=Off";
                     sqlcon.Open();
 
-                    var sqlcmd = new SQLiteCommand();
-                    sqlcmd = sqlcon.CreateCommand();
+                    var sqlcmd = sqlcon.CreateCommand();
 
                     string date = FormatESSaverDatetime(DateTime.Now, false);
                     int minuteNumber = (DateTime.Now.Hour * 60) + DateTime.Now.Minute;
@@ -244,7 +243,7 @@ namespace ESSaverProcess
                     MinuteNumber.Value = minuteNumber;
 
                     var param = new SQLiteParameter("@MonitorTime", SqlDbType.Int);
-                    param.Value = System.Convert.ToInt32(process.PercentProcessorTime * (RefreshProcess * 0.001));
+                    param.Value = monitorTime;
                     var param2 = new SQLiteParameter("@TotalProcessorTime", SqlDbType.Int);
                     param2.Value = process.ElapsedTime;
                     sqlcmd.Parameters.Add(new SQLiteParameter("@Datum", date));

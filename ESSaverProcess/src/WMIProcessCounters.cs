@@ -96,9 +96,7 @@ namespace ESSaverProcess
                         using (PerformanceCounter counter = new PerformanceCounter("Process", "% Processor Time", obj["Name"].ToString(), true))
                         {
                             counter.NextValue();
-                            float val1 = counter.NextValue();
-
-                            data.PercentProcessorTime = val1;
+                            data.PercentProcessorTime = counter.NextValue();
                         }
                     }
                     catch (Exception)

@@ -79,11 +79,11 @@ namespace ESSaverWMI
 
                 foreach (ManagementObject networkDriver in Searcher.Get())
                 {
-                    if ((bool)networkDriver["Active"] == true)
+                    if ((bool)networkDriver["Active"])
                     {
                         // Each active adapter overwrites the result, so the last one returned
                         // decides.
-                        sigStrength = (networkDriver["Ndis80211ReceivedSignalStrength"].ToString().Length > 0) ? true : false;
+                        sigStrength = networkDriver["Ndis80211ReceivedSignalStrength"].ToString().Length > 0;
                     }
                 }
 

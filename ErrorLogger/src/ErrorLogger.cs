@@ -43,8 +43,7 @@ namespace ErrorLogger
 
         public void WriteToErrorLog(string msg, string stkTrace, string title)
         {
-            // Every exception is swallowed here, so logging never throws to the caller; the
-            // message is only kept in a local.
+            // Every exception is swallowed here, so logging never throws to the caller.
             try
             {
                 //insure that the directory exists
@@ -103,9 +102,8 @@ namespace ErrorLogger
                 m_streamWriter.Close();
                 fs.Close();
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string error = e.Message;
             }
         }
     }

@@ -418,7 +418,7 @@ namespace QuickSleep
 						ComputerTypeEnum computerType;
 						// Only the exact, case-sensitive text "Laptop / Mobile" maps to Mobile;
 						// every other description, including empty, maps to Desktop.
-						computerType = essaversingleton.ComputerTypeDescription != "Laptop / Mobile"? ComputerTypeEnum.Desktop : ComputerTypeEnum.Mobile;
+						computerType = essaversingleton.ComputerTypeDescription != ESSaverSingleton.LaptopMobile? ComputerTypeEnum.Desktop : ComputerTypeEnum.Mobile;
 
 						var powerschema = new WinPowerSchema();
 
@@ -545,7 +545,7 @@ namespace QuickSleep
 				if (MessageBox.Show("This unlicensed version cannot show reports" + Environment.NewLine +
 					"Click OK to visit the register site, cancel to quit.","Unlicensed limitations!", MessageBoxButtons.OKCancel, MessageBoxIcon.Hand) == DialogResult.OK)
 				{
-					var url = Process.Start("https://secure.avangate.com/order/checkout.php?PRODS=YOUR_PRODUCT_ID&QTY=1&CART=1");
+					Process.Start("https://secure.avangate.com/order/checkout.php?PRODS=YOUR_PRODUCT_ID&QTY=1&CART=1");
 				}
 				return;
 			}
@@ -573,7 +573,7 @@ namespace QuickSleep
 
 			if (MessageBox.Show("Reporting only available in licensed version." + Environment.NewLine + "Click <<OK>> to  visit the register site.", "Reports only in full version", MessageBoxButtons.OKCancel, MessageBoxIcon.Asterisk) == DialogResult.OK)
 			{
-				var url = Process.Start("https://secure.avangate.com/order/checkout.php?PRODS=YOUR_PRODUCT_ID&QTY=1&CART=1");
+				Process.Start("https://secure.avangate.com/order/checkout.php?PRODS=YOUR_PRODUCT_ID&QTY=1&CART=1");
 			}
 
 			this.Cursor = Cursors.Default;
@@ -587,7 +587,7 @@ namespace QuickSleep
 			this.Cursor = Cursors.WaitCursor;
 
 			var about = new LanroTra.FrmAbout();
-			((Form)about).ShowDialog();
+			about.ShowDialog();
 
 			this.Cursor = Cursors.Default;
 		}
