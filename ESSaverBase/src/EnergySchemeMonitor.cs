@@ -97,12 +97,12 @@ namespace ESSaverBase
                 SuspendTime = DateTime.Now;
         }
 
-        public void TrunOFFMonitor(){
+        public void TurnOffMonitor(){
             GetActiveWindow();
             SendMessage(Handle, WM_SYSCOMMAND, SC_MONITORPOWER, MONITOR_OFF);
         }
 
-        public void TrunOnMonitor()
+        public void TurnOnMonitor()
         {
             GetActiveWindow();
             SendMessage(Handle, WM_SYSCOMMAND, SC_MONITORPOWER, MONITOR_ON);

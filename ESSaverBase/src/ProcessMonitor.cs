@@ -72,15 +72,15 @@ namespace ESSaverBase
         public void UpdateFigures()
         {
 
-            double refreshSeconds = EssaverIniFile.RefreshProcesses;
+            double refreshMilliseconds = EssaverIniFile.RefreshProcesses;
             double converterMStoSeconds = 1000;
             double convertSecToHour = 3600;
             // RefreshProcesses is read as milliseconds, so this value is the refresh interval in
             // hours: 5000 ms gives 5000 / 1000 / 3600 = 0.0013889 h, and 100 W adds 0.1 kW *
             // 0.0013889 = 0.000139 kWh.
-            double kwhPerSecond = refreshSeconds / converterMStoSeconds / convertSecToHour;
+            double refreshHours = refreshMilliseconds / converterMStoSeconds / convertSecToHour;
             //update the total kwh usage
-            TotalkWhUsage = TotalkWhUsage + ((CurrentWattUsage / 1000) * kwhPerSecond);
+            TotalkWhUsage = TotalkWhUsage + ((CurrentWattUsage / 1000) * refreshHours);
 
         }
 

@@ -161,10 +161,10 @@ namespace ESSaverBase
                         TotalUsageProcess = Convert.ToDouble (tblget.Rows [0] ["TotalUsageProcess"]);
                         TotalUsageUsers = Convert.ToDouble (tblget.Rows [0] ["TotalUsageUsers"]);
 
-                        var f = ESSaverInfo.ESSaverFunctions.Instance;
+                        var essaverFunctions = ESSaverInfo.ESSaverFunctions.Instance;
                         // Hardware, processor and user savings are added into one figure before
                         // conversion.
-                        var totals = f.ConvertUsages (TotalSavehardwarekwh + TotalSaveprocessorkwh + TotalSaveusertijd);
+                        var totals = essaverFunctions.ConvertUsages (TotalSavehardwarekwh + TotalSaveprocessorkwh + TotalSaveusertijd);
                         // Only magnitudes are stored, formatted in invariant culture so the
                         // separator is always '.'. For example, -1.23456 kWh is written as
                         // "1.2346".

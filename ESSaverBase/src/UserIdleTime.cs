@@ -117,10 +117,10 @@ namespace ESSaverBase
         private void TimerUserInteraction_Elapsed(object sender, ElapsedEventArgs e)
         {
             try {
-                var iGetTicks = GetLastInputTime();
+                var lastInputTime = GetLastInputTime();
 
 
-                if (iGetTicks != LaatstGemetenGetal) {
+                if (lastInputTime != LaatstGemetenGetal) {
                     LaatstGemetenGetal = GetLastInputTime();
 
 //if old value not equal zero than computer not idle

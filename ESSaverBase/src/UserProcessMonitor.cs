@@ -105,13 +105,12 @@ namespace ESSaverBase
         /// </summary>
         private void GetActiveWindow()
         {
-            int lngCount = 0;
             StringBuilder text = new StringBuilder (256);
 
-            lngCount =  GetForegroundWindow();
+            int hWnd = GetForegroundWindow();
             // When the foreground window has no title, the previous ActiveWindow is kept. Longer
             // titles are cut to 255 characters.
-            if (GetWindowText (lngCount, text, 256) > 0)
+            if (GetWindowText (hWnd, text, 256) > 0)
             {
                  ActiveWindow = text.ToString();
             }            

@@ -18,7 +18,7 @@ namespace ESSaverProcess
         private static PUEProcessUsages _instance;
         private readonly string DatabaseLocation = string.Empty;
 
-        public List<string> ProcessedMonitored = new List<string>();
+        public List<string> ProcessesMonitored = new List<string>();
         private EventLog eventLogprivate;
         public const string AllProcesses = @"<all processes>";
 
@@ -103,11 +103,11 @@ namespace ESSaverProcess
         /// </summary>
         private void FillProcessesMonitoredList()
         {
-            ProcessedMonitored.Clear();
+            ProcessesMonitored.Clear();
             string iniReadValue = IniReadValue("PUEPROCESSESMONITORED", "ProcessesMonitored", string.Empty, false);
             foreach (string s in iniReadValue.Split('|'))
             {
-                ProcessedMonitored.Add(s);
+                ProcessesMonitored.Add(s);
             }
         }
         /// <summary>
@@ -219,7 +219,7 @@ namespace ESSaverProcess
         public void AddProcessUsagesPUE(WMIProcessData process)
         {
             //used to insert data
-            if (ProcessedMonitored.IndexOf(process.ProcessName.ToLower()) != -1 || ProcessedMonitored.IndexOf(AllProcesses) != -1)
+            if (ProcessesMonitored.IndexOf(process.ProcessName.ToLower()) != -1 || ProcessesMonitored.IndexOf(AllProcesses) != -1)
             {
                 SQLiteConnection sqlcon = new SQLiteConnection();
                 try
@@ -242,10 +242,10 @@ namespace ESSaverProcess
                     var MinuteNumber = new SQLiteParameter("@MinuteNumber", SqlDbType.Int);
                     MinuteNumber.Value = minuteNumber;
 
-                    var param = new SQLiteParameter("@MonitorTime", SqlDbType.Int);
-                    param.Value = monitorTime;
-                    var param2 = new SQLiteParameter("@TotalProcessorTime", SqlDbType.Int);
-                    param2.Value = process.ElapsedTime;
+                    var MonitorTime = new SQLiteParameter("@MonitorTime", SqlDbType.Int);
+                    MonitorTime.Value = monitorTime;
+                    var TotalProcessorTime = new SQLiteParameter("@TotalProcessorTime", SqlDbType.Int);
+                    TotalProcessorTime.Value = process.ElapsedTime;
                     sqlcmd.Parameters.Add(new SQLiteParameter("@Datum", date));
                     sqlcmd.Parameters.Add(new SQLiteParameter("@ProcessName", process.ProcessName));
                     sqlcmd.Parameters.Add(new SQLiteParameter("@PPUE", process.PPUE));
@@ -264,8 +264,8 @@ namespace ESSaverProcess
                     sqlcmd.Parameters.Add(new SQLiteParameter("@DiskIOWatt", process.DiskIOWatt));
                     sqlcmd.Parameters.Add(DayNumber);
                     sqlcmd.Parameters.Add(MinuteNumber);
-                    sqlcmd.Parameters.Add(param);
-                    sqlcmd.Parameters.Add(param2);
+                    sqlcmd.Parameters.Add(MonitorTime);
+                    sqlcmd.Parameters.Add(TotalProcessorTime);
                     sqlcmd.CommandText = sqlquery;
                     sqlcmd.CommandType = CommandType.Text;
                     sqlcmd.ExecuteNonQuery();

@@ -42,15 +42,15 @@ namespace ESSaverWMI
         public void UpdateFigures()
         {
             double thousand = 1000;
-            double hour = 3600;
+            double secondsPerHour = 3600;
 
             // Treats RefreshInterval as milliseconds and converts it to hours, e.g. 5000 ms / 1000
             // / 3600 ≈ 0.001389 h.
-            double seconds = this.RefreshInterval / thousand / hour;
+            double hours = this.RefreshInterval / thousand / secondsPerHour;
 
             // Converts watts to kW, then multiplies by hours: 1.87 / 1000 × 0.001389 ≈ 0.0000026
             // kWh per 5 s refresh.
-            double wifikWh = (WifiWattUsage / thousand) * seconds;
+            double wifikWh = (WifiWattUsage / thousand) * hours;
 
             // Each call adds one interval to exactly one total, used or saved, depending on the
             // last adapter check.

@@ -146,9 +146,9 @@ namespace QuickSleep
 			this.ShowInTaskbar = false;
 			this.Text = "QuickSleep";
 			this.WindowState = System.Windows.Forms.FormWindowState.Minimized;
-			this.Shown += new System.EventHandler(this.FrmMonitorMain_Shown);
-			this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.FrmMain_KeyDown);
-			this.MouseMove += new System.Windows.Forms.MouseEventHandler(this.FrmMain_MouseMove);
+			this.Shown += new System.EventHandler(this.FrmQuickSleepMain_Shown);
+			this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.FrmQuickSleepMain_KeyDown);
+			this.MouseMove += new System.Windows.Forms.MouseEventHandler(this.FrmQuickSleepMain_MouseMove);
 			this.ResumeLayout(false);
 		}
 
@@ -554,10 +554,10 @@ namespace QuickSleep
 
 			this.Cursor = Cursors.WaitCursor;
 			Process process = new Process();
-			var esssaverapplication = essaversingleton.ESSaverApplication;
-			if (File.Exists(esssaverapplication))
+			var strESSaverApplication = essaversingleton.ESSaverApplication;
+			if (File.Exists(strESSaverApplication))
 			{
-				process.StartInfo.FileName = esssaverapplication;
+				process.StartInfo.FileName = strESSaverApplication;
 				process.StartInfo.Arguments = "/configuration";
 				process.Start();
 			}
@@ -745,8 +745,8 @@ namespace QuickSleep
 							
 
 
-							var dayusagessession = ESSaverInfo.ESSaverFunctions.Instance;
-							dayusagessession.CalculateSavings(timespan.TotalSeconds + rndtime, essaversingleton.PowerPCMonitor);
+							var essaverFunctions = ESSaverInfo.ESSaverFunctions.Instance;
+							essaverFunctions.CalculateSavings(timespan.TotalSeconds + rndtime, essaversingleton.PowerPCMonitor);
 							useridletime.UserWasIdle = false;
 						}
 					}
@@ -772,8 +772,7 @@ namespace QuickSleep
 				{
 					if (powerusage > 0)
 					{
-						var rf = ESSaverInfo.ESSaverFunctions.Instance;
-						rf.ConvertUsages(powerusage);
+						ESSaverInfo.ESSaverFunctions.Instance.ConvertUsages(powerusage);
 					}
 				}
 				catch (Exception)
@@ -810,12 +809,12 @@ namespace QuickSleep
 				essaverreportfields.IdleTime = useridletime.TotaalIdle;
 
 
-				var rf1 = ESSaverInfo.ESSaverFunctions.Instance;
-				var kgandeuro = rf1.ConvertUsages(essaverreportfields.KWH);
+				var essaverFunctions = ESSaverInfo.ESSaverFunctions.Instance;
+				var kgandeuro = essaverFunctions.ConvertUsages(essaverreportfields.KWH);
 				
 				essaverreportfields.Carbon = kgandeuro.Carbon;
 				essaverreportfields.Euro = kgandeuro.Euro;
-				kgandeuro = rf1.ConvertUsages(essaverreportfields.KWHSaved);
+				kgandeuro = essaverFunctions.ConvertUsages(essaverreportfields.KWHSaved);
 				essaverreportfields.CarbonSaved = kgandeuro.Carbon;
 				essaverreportfields.EuroSaved = kgandeuro.Euro;
 
@@ -864,10 +863,10 @@ namespace QuickSleep
 		{
 			try
 			{
-				int memesssaver = Win32Api.FindWindow(null, "ESSaver");
-				if (memesssaver == 0)
+				int essaverWindow = Win32Api.FindWindow(null, "ESSaver");
+				if (essaverWindow == 0)
 				{
-					memesssaver = Win32Api.FindWindow(null, "ESSaver");
+					essaverWindow = Win32Api.FindWindow(null, "ESSaver");
 				}
 			}
 			catch (Exception)
@@ -881,18 +880,18 @@ namespace QuickSleep
 
 		}
 
-		private void FrmMain_MouseMove(object sender, MouseEventArgs e)
+		private void FrmQuickSleepMain_MouseMove(object sender, MouseEventArgs e)
 		{
 			// Mouse movement over this form turns the monitor back on only for these two
 			// WindowsKeyL settings.
 			if (essaversingleton.WindowsKeyL == ESSaverSingleton.WindowsL.AlwaysDisableMonitor ||
 				essaversingleton.WindowsKeyL == ESSaverSingleton.WindowsL.TurnOnMonitorWhenLockScreen)
-				energyscheme.TrunOnMonitor();
+				energyscheme.TurnOnMonitor();
 		}
 
 
 
-		private void FrmMain_KeyDown(object sender, KeyEventArgs e)
+		private void FrmQuickSleepMain_KeyDown(object sender, KeyEventArgs e)
 		{
 			if (e.KeyData == Keys.LWin)
 			{
@@ -900,7 +899,7 @@ namespace QuickSleep
 			}
 		}
 
-		private void FrmMonitorMain_Shown(object sender, EventArgs e)
+		private void FrmQuickSleepMain_Shown(object sender, EventArgs e)
 		{
 			// The update check and the usage report run off the UI thread once the form is first
 			// shown.

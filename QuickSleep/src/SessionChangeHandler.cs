@@ -30,7 +30,7 @@ namespace QuickSleep
                     if (windowsKeyL == ESSaverSingleton.WindowsL.LockAndSwitchOffMonitor ||
                         windowsKeyL == ESSaverSingleton.WindowsL.LockAndSwitchOffMonitorAndHD)
                     {
-                        form.energyscheme.TrunOFFMonitor();
+                        form.energyscheme.TurnOffMonitor();
                     }
                 }
                 else if (e.Reason == SessionSwitchReason.SessionUnlock)

@@ -75,9 +75,9 @@ namespace QuickSleep.Tests
         [Fact]
         public void MonitorPowerSwitchesTheScreenSaverOnAndOff()
         {
-            EnergySchemeMonitor.Instance.TrunOFFMonitor();
+            EnergySchemeMonitor.Instance.TurnOffMonitor();
             Assert.Equal(ScreenSaverOn, ScreenSaverState());
-            EnergySchemeMonitor.Instance.TrunOnMonitor();
+            EnergySchemeMonitor.Instance.TurnOnMonitor();
             Assert.Equal(ScreenSaverOff, ScreenSaverState());
         }
 
@@ -90,8 +90,8 @@ namespace QuickSleep.Tests
             {
                 form.essaversingleton.IniWriteValue("SCHEME", "WindowsL", "AlwaysDisableMonitor");
                 form.essaversingleton.ReloadIniValues();
-                form.energyscheme.TrunOFFMonitor();
-                Tray.Call(form, "FrmMain_MouseMove");
+                form.energyscheme.TurnOffMonitor();
+                Tray.Call(form, "FrmQuickSleepMain_MouseMove");
                 Assert.Equal(ScreenSaverOff, ScreenSaverState());
             }
             finally
