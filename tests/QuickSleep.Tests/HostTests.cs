@@ -15,7 +15,7 @@ using Xunit;
 namespace QuickSleep.Tests
 {
     /// <summary>
-    /// The jobs that rest on the host: WMI (stubs/System.Management) and user32/kernel32 (stubs/win32).
+    /// What rests on the host: WMI (stubs/System.Management) and user32/kernel32 (stubs/win32).
     /// </summary>
     [Collection("QuickSleep")]
     public class HostTests

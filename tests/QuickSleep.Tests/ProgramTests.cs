@@ -12,7 +12,7 @@ using Xunit;
 namespace QuickSleep.Tests
 {
     /// <summary>
-    /// The program's jobs: the start, the tray menu's dialogs, its timers, the session events and Exit.
+    /// The program itself: the start, the tray menu's dialogs, its timers, the session events and Exit.
     /// </summary>
     [Collection("QuickSleep")]
     public class ProgramTests
